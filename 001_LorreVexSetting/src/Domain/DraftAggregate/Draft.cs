@@ -75,7 +75,7 @@ namespace LorreVex.Setting.Domain.DraftAggregate
         /// <summary>
         /// A null state or revision leaves that field unchanged; no event is raised.
         /// </summary>
-        public void UndoRedo(DraftState state, int? revision)
+        public void UndoRedo(DraftState state, int? revision = null)
         {
             if(state != null){ this.State = state; }
             if(revision.HasValue) { this.Revision = revision.Value; }

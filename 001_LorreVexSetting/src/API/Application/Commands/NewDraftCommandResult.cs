@@ -6,7 +6,7 @@ public class NewDraftCommandResult<T> : INewDrafts
 {
     public T CommandResult { get; }
 
-    public IReadOnlyCollection<(Guid DraftId, Draft draft)> Drafts { get; }
+    public IReadOnlyCollection<(Guid id, Draft draft)> Drafts { get; }
 
     public NewDraftCommandResult(T commandResult, IEnumerable<(Guid DraftId, Draft draft)> drafts)
     {

@@ -23,7 +23,6 @@ using LorreVex.Setting.Infrastructure;
 using LorreVex.Setting.Infrastructure.Repositories;
 using LorreVex.Share.API.Application.Commands;
 using LorreVex.Share.Domain;
-using LorreVex.Share.Domain.Enumeration;
 using LorreVex.Setting.Domain.ValidationSettingMasterAggregate;
 using Draft = LorreVex.Setting.Domain.DraftAggregate.Draft;
 

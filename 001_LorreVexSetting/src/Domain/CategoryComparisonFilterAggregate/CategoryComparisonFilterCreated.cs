@@ -1,0 +1,36 @@
+using LorreVex.Setting.Domain.DomainEvent;
+using System;
+
+namespace LorreVex.Setting.Domain.CategoryComparisonFilterAggregate
+{
+    /// <summary>
+    /// Event recording creation of a category comparison filter, with the whole setting as payload.
+    /// </summary>
+    public class CategoryComparisonFilterCreated : IConfigurationDomainEvent
+    {
+        public static readonly EventCategory EventCategory = EventCategory.CategoryComparisonFilter;
+        public static readonly CategoryComparisonFilterDomainEventType EventType = CategoryComparisonFilterDomainEventType.Created;
+
+        public CategoryComparisonFilterCreated(LorreVex.Setting.Domain.DraftAggregate.Draft draft, CategoryComparisonFilter setting)
+        {
+            var snapshot = setting.MakeSnapshot();
+            Header       = new ConfigurationDomainEventHeader(draft, EventCategory, EventType.Id);
+            ConcreteData = snapshot;
+            ElementType = snapshot.TypeKey;
+            UniqueKey   = snapshot.UniqueKey;
+        }
+
+        public ConfigurationDomainEventHeader Header { get; }
+        public CategoryComparisonFilter.Snapshot ConcreteData { get; }
+
+        public Guid               MasterId => Header.MasterId;
+        public Guid               DraftId => Header.DraftId;
+        public int                BaseRevision => Header.BaseRevision;
+        public int                Sequence => Header.Sequence;
+        public EventCategory      Category => EventCategory;
+        public int                EventTypeId => EventType.Id;
+        public string             ElementType { get; }
+        public string             UniqueKey { get; }
+        public IDomainEventData   Data => ConcreteData;
+    }
+}

@@ -1,0 +1,36 @@
+using LorreVex.Setting.Domain.DomainEvent;
+using System;
+
+namespace LorreVex.Setting.Domain.MappingSettingAggregate
+{
+    /// <summary>
+    /// Event recording creation of a mapping setting, with the whole setting as payload.
+    /// </summary>
+    public class MappingSettingCreated : IConfigurationDomainEvent
+    {
+        public static readonly EventCategory EventCategory = EventCategory.MappingSetting;
+        public static readonly MappingSettingDomainEventType EventType = MappingSettingDomainEventType.Created;
+
+        public MappingSettingCreated(LorreVex.Setting.Domain.DraftAggregate.Draft draft, MappingSetting setting)
+        {
+            var snapshot = setting.MakeSnapshot();
+            Header       = new ConfigurationDomainEventHeader(draft, EventCategory, EventType.Id);
+            ConcreteData = snapshot;
+            ElementType = snapshot.TypeKey;
+            Property    = snapshot.PropertyKey;
+        }
+
+        public ConfigurationDomainEventHeader Header { get; }
+        public MappingSetting.Snapshot ConcreteData { get; }
+
+        public Guid               MasterId => Header.MasterId;
+        public Guid               DraftId => Header.DraftId;
+        public int                BaseRevision => Header.BaseRevision;
+        public int                Sequence => Header.Sequence;
+        public EventCategory      Category => EventCategory;
+        public int                EventTypeId => EventType.Id;
+        public string             ElementType { get; }
+        public string             Property { get; }
+        public IDomainEventData   Data => ConcreteData;
+    }
+}
