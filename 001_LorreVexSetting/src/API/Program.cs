@@ -8,7 +8,7 @@ var builder = WebApplication.CreateBuilder(args);
 var connectionString = builder.Configuration.GetConnectionString("SettingDb") ?? "Data Source=setting.db";
 
 builder.Host.UseServiceProviderFactory(new BatchServiceProviderFactory(connectionString));
-builder.Services.AddControllers();
+builder.Services.AddControllers(options => options.Filters.Add<DomainExceptionFilter>());
 
 var app = builder.Build();
 
