@@ -2,6 +2,7 @@ using LorreVex.Setting.Domain.Common;
 using LorreVex.Setting.Domain.DomainEvent;
 using LorreVex.Setting.Domain.DraftAggregate;
 using LorreVex.Setting.Domain.ElementTypeAggregate;
+using LorreVex.Setting.Domain.Exceptions;
 using LorreVex.Setting.Domain.MappingSettingAggregate;
 using LorreVex.Share.Domain;
 using ValueType = LorreVex.Setting.Domain.ElementTypeAggregate.ValueType;
@@ -44,5 +45,20 @@ public class DomainRuleTests
     {
         Assert.Same(ValueType.Real, Enumeration.FromDisplayName<ValueType>("Real"));
         Assert.Throws<InvalidOperationException>(() => Enumeration.FromDisplayName<ValueType>("real"));
+    }
+
+    [Fact]
+    public void ADraftGetsNoRevisionWithoutAnEditAndIsFixedOnce()
+    {
+        var draft = new Draft(Guid.NewGuid(), 1);
+        Assert.False(draft.TryAddNewRevision());
+        Assert.False(draft.TryFix());
+
+        draft.TryEdit(draft.Id, () => { });
+
+        Assert.True(draft.TryFix());
+        Assert.Equal((1, DraftState.Fixed), (draft.Revision, draft.State));
+        Assert.True(draft.TryFix());
+        Assert.Throws<SettingDomainException>(() => draft.TryEdit(draft.Id, () => { }));
     }
 }
