@@ -51,8 +51,7 @@ public class ConfiguratorFileExporter
     public async Task ExportInitialConfiguratorFile(Guid previewMasterId, string configuratorFilePath, string? groupingResultFilePath)
     {
         var previewMaster = await _previewMasterRepository.GetAsync(previewMasterId);
-        // Requires the preview master to have initial data; a missing InitialDataId throws here.
-        ConfiguratorFile configuratorFile = await _configuratorFileRepository.GetAsync(previewMaster.InitialDataId!.Value);
+        ConfiguratorFile configuratorFile = await _configuratorFileRepository.GetAsync(previewMaster.InitialDataId);
 
         var initialExport = await _previewDataHandler.Export(configuratorFile);
         var previwewData = initialExport.PreviewData;
@@ -105,8 +104,8 @@ public class ConfiguratorFileExporter
         var groupingResultData = initialExport.GroupingResultData;
 
         // Only the preview data is returned; the grouping result is built by the export but not
-        // used.
-        return JsonSerializer.Serialize(previewData, StandardResolver.ExcludeNullCamelCase);
+        // used. A file that could not be exported (an unknown id) gives null.
+        return previewData is null ? null : JsonSerializer.Serialize(previewData, StandardResolver.ExcludeNullCamelCase);
     }
 
     public async Task<byte[]> ExportGroupingResultFileToByte(Guid configuratorFileId)
@@ -117,7 +116,7 @@ public class ConfiguratorFileExporter
         var groupingResultData = initialExport.GroupingResultData;
 
         // Only the grouping result is returned; the preview data is built by the export but not
-        // used.
-        return JsonSerializer.Serialize(groupingResultData, StandardResolver.ExcludeNullCamelCase);
+        // used. A file that could not be exported (an unknown id) gives null.
+        return groupingResultData is null ? null : JsonSerializer.Serialize(groupingResultData, StandardResolver.ExcludeNullCamelCase);
     }
 }

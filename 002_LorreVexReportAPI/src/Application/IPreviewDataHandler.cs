@@ -14,6 +14,6 @@ namespace LorreVex.Report.API.Application
         ConfiguratorFile Import(PreviewData.PreviewData previewData,
             GroupingResultData.GroupingResultData groupingResultData, bool regardUsingEnfAsCantCompare);
 
-        Task<(PreviewData.PreviewData previewData, GroupingResultData.GroupingResultData)> Export(ConfiguratorFile configuratorFile);
+        Task<(PreviewData.PreviewData PreviewData, GroupingResultData.GroupingResultData GroupingResultData)> Export(ConfiguratorFile configuratorFile);
     }
 }

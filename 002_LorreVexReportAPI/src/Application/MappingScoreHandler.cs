@@ -1,5 +1,4 @@
 using LorreVex.Report.API.DTO;
-using LorreVex.Report.API.ModelMapper.Interface;
 using LorreVex.Report.API.Queries;
 using LorreVex.Report.Domain.PreviewMasterAggregate;
 using Dapper;
@@ -53,7 +52,7 @@ public class MappingScoreHandler
     )
     {
         // ドラフトID取得
-        string? revision1Text = null;
+        System.Data.Common.DbConnection? revision1Text = null;
         DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, revision1Text);
 
         // Enough to get only the element type of the first element because the second element is the same type
@@ -87,7 +86,7 @@ public class MappingScoreHandler
     )
     {
         // ドラフトID取得
-        string? revision1Text = null;
+        System.Data.Common.DbConnection? revision1Text = null;
         DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, revision1Text);
 
         Dictionary<string, Property> firstProperties = (await _queries.GetComponentMappingProperties(firstComponentId, revision1Text)).ToDictionary(

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using LorreVex.Report.API.DTO;
+using ProjectFileMetadata = LorreVex.Report.API.DTO.ProjectFileMetadata;
 using LorreVex.Report.Domain.ComparableModel.ModelAggregate;
 using LorreVex.Report.Domain.ComparableModel.InstanceAggregate;
 using LorreVex.Report.Domain.ComparableModel.ComponentAggregate;
@@ -384,7 +384,7 @@ namespace LorreVex.Report.API.Application
         /// written as the current schema, so a re-imported export never takes the pre-1.6 synthesis
         /// path. If anything fails, the error is logged and (null, null) is returned.
         /// </summary>
-        public async Task<(PreviewData.PreviewData, GroupingResultData.GroupingResultData)> Export(ConfiguratorFile configuratorFile)
+        public async Task<(PreviewData.PreviewData PreviewData, GroupingResultData.GroupingResultData GroupingResultData)> Export(ConfiguratorFile configuratorFile)
         {
             try
             {

@@ -9,16 +9,11 @@ using Microsoft.Extensions.Logging;
 using LorreVex.Report.API;
 using LorreVex.Report.API.Application;
 using LorreVex.Report.API.Application.Commands;
-using LorreVex.Report.API.Application.Queries;
-using LorreVex.Report.API.Application.PreviewData;
 using LorreVex.Report.API.DTO;
 using LorreVex.Report.API.Infrastructure;
 using LorreVex.Report.API.Queries;
 
-using LorreVex.Share.Application.Utils;
 using LorreVex.Share.API.Application.Commands;
-using LorreVex.Share.API.Application.Services;
-using LorreVex.Share.API.Settings;
 using LorreVex.Share.Utils;
 
 using System.Diagnostics;

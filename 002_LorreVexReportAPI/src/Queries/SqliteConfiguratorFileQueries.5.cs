@@ -9,7 +9,7 @@ using System.Data.Common;
 /// <summary>
 /// Sqlite implementation of IConfiguratorFileQueries
 /// </summary>
-public class SqliteConfiguratorFileQueries : IConfiguratorFileQueries
+public partial class SqliteConfiguratorFileQueries : IConfiguratorFileQueries
 {
 
     /// <summary>

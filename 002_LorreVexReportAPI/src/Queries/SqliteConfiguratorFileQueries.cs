@@ -1,5 +1,4 @@
 using LorreVex.Report.API.DTO;
-using LorreVex.Share.API.DTO;
 using LorreVex.Share.API.Queries;
 using Dapper;
 using System;

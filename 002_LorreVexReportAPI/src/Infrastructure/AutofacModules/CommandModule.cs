@@ -10,7 +10,7 @@ namespace LorreVex.Report.API.Infrastructure.AutofacModules
     /// <summary>
     /// Registers the dispatcher, all command handlers and the behaviors that wrap command handling.
     /// </summary>
-    public class CommandModule : Module
+    public class CommandModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -1,0 +1,8 @@
+namespace LorreVex.Report.Domain.ComparableModel.ModelAggregate;
+
+public interface IModelRepository
+{
+    Model Add(Model model);
+
+    ValueTask<Model?> GetAsync(Guid id);
+}
