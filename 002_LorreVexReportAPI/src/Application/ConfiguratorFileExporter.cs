@@ -32,7 +32,7 @@ public class ConfiguratorFileExporter
     /// Looks up the configurator file that matches all four draft and revision pairs; null means
     /// none is stored for that combination.
     /// </summary>
-    public async Task<Guid?> GetSpecifiedConfiguratorFileId(Guid previewMasterId, DraftRevisionSet draftRevisionSet)
+    public async Task<Guid?> GetSpecifiedConfiguratorFileId(Guid previewMasterId, DTO.DraftRevisionSet draftRevisionSet)
     {
         var previewMaster = await _previewMasterRepository.GetAsync(previewMasterId);
 

@@ -53,7 +53,7 @@ public class MappingScoreHandler
     {
         // ドラフトID取得
         System.Data.Common.DbConnection? revision1Text = null;
-        DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, revision1Text);
+        DTO.DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, revision1Text);
 
         // Enough to get only the element type of the first element because the second element is the same type
         string elementType = await _queries.GetElementType(firstElementId, revision1Text);
@@ -87,7 +87,7 @@ public class MappingScoreHandler
     {
         // ドラフトID取得
         System.Data.Common.DbConnection? revision1Text = null;
-        DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, revision1Text);
+        DTO.DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, revision1Text);
 
         Dictionary<string, Property> firstProperties = (await _queries.GetComponentMappingProperties(firstComponentId, revision1Text)).ToDictionary(
             x => x.PropertyKey, x => x);

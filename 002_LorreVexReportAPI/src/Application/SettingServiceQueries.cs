@@ -19,7 +19,7 @@ public class SettingServiceQueries(IServiceProvider _serviceProvider)
 {
     private readonly ILogger _logger = _serviceProvider.GetRequiredService<ILogger<SettingServiceQueries>>();
 
-    public async Task<DraftRevisionSet> GetRevision(string settingServiceUrl, Guid configurationId, Guid validationSettingDraftId, int? validationSettingRevision)
+    public async Task<DTO.DraftRevisionSet> GetRevision(string settingServiceUrl, Guid configurationId, Guid validationSettingDraftId, int? validationSettingRevision)
     {
         // The revision parameter is appended only when given; without it the service chooses the
         // revision.
@@ -35,14 +35,14 @@ public class SettingServiceQueries(IServiceProvider _serviceProvider)
         }
 
         using var stream = await response.Content.ReadAsStreamAsync();
-        return await Utf8Json.JsonSerializer.DeserializeAsync<DraftRevisionSet>(stream, StandardResolver.CamelCase);
+        return await Utf8Json.JsonSerializer.DeserializeAsync<DTO.DraftRevisionSet>(stream, StandardResolver.CamelCase);
     }
 
     /// <summary>
     /// Downloads the export archive to setting.zip in customizeFolder, then extracts the files into
     /// that same folder.
     /// </summary>
-    public async Task DownloadCustomizeTable(string settingServiceUrl, Guid settingConfigurationId, DraftRevisionSet revisions, string customizeFolder)
+    public async Task DownloadCustomizeTable(string settingServiceUrl, Guid settingConfigurationId, DTO.DraftRevisionSet revisions, string customizeFolder)
     {
         var url = $"{settingServiceUrl}/api/v1/settings/draft/export/{settingConfigurationId}";
         url += $"?validationSettingDraftId={revisions.Validation.DraftId}";

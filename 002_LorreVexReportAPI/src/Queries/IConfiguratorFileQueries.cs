@@ -65,5 +65,5 @@ public interface IConfiguratorFileQueries
     /// The validation draft revision a preview's configurator file was built with; null for a file
     /// that no preview was built into.
     /// </summary>
-    Task<Application.DraftRevision> GetValidationDraftRevision(Guid configuratorFileId, DbConnection? currentDbConnection = null);
+    Task<DraftRevision> GetValidationDraftRevision(Guid configuratorFileId, DbConnection? currentDbConnection = null);
 }

@@ -475,14 +475,14 @@ public partial class SqliteConfiguratorFileQueries : IConfiguratorFileQueries
             new { elementId = elementId.ToString().ToUpper() });
     }
 
-    public async Task<Application.DraftRevision> GetValidationDraftRevision(Guid configuratorFileId, DbConnection? currentDbConnection = null)
+    public async Task<DraftRevision> GetValidationDraftRevision(Guid configuratorFileId, DbConnection? currentDbConnection = null)
     {
         using var connectionMgr = new DbConnectionWrapper(currentDbConnection);
         var row = await connectionMgr.Connection.QueryFirstOrDefaultAsync(@"
             SELECT [ValidationDraftId], [ValidationRevision] FROM [Previews] WHERE [ConfiguratorFileId] = @configuratorFileId",
             new { configuratorFileId = configuratorFileId.ToString().ToUpper() });
 
-        return row == null ? null : new Application.DraftRevision { DraftId = Guid.Parse((string)row.ValidationDraftId), Revision = (int)row.ValidationRevision };
+        return row == null ? null : new DraftRevision { DraftId = Guid.Parse((string)row.ValidationDraftId), Revision = (int)row.ValidationRevision };
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ namespace LorreVex.Report.API.Application.Commands
 
         public Guid SettingConfigurationId { get; set; }
 
-        public DraftRevisionSet DraftRevisionSetData { get; set; }
+        public DTO.DraftRevisionSet DraftRevisionSetData { get; set; }
 
         public Guid? ConfiguratorFileId { get; set; }
 
