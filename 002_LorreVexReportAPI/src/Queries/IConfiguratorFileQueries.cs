@@ -12,8 +12,6 @@ public interface IConfiguratorFileQueries
 {
     Task CreateQueryModel(Guid configuratorFileId, DbConnection? currentDbConnection = null);
 
-    Task CreateQueryModelInTransaction(Guid configuratorFileId);
-
     Task<IEnumerable<TypeSummary>> GetElementTypeSummaries(Guid configuratorFileId, DbConnection? currentDbConnection = null);
 
     Task<IEnumerable<CategorySummary>> GetCategorySummaries(Guid configuratorFileId, DbConnection? currentDbConnection = null);
