@@ -140,7 +140,7 @@ public class EditTests(SettingServiceFixture service)
 
         Assert.True((bool)saved["isEnabled"]);
         var filters = (await _client.Get($"{Draft}/{draftId}/categoryComparisonFilters")).AsArray();
-        Assert.Equal(4, filters.Count);
+        Assert.Equal(6, filters.Count);
         Assert.All(filters, x => Assert.True((bool)x["isEnabled"]));
     }
 }
