@@ -784,9 +784,8 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetPropertiesInSameGroup([FromRoute] Guid configuratorFileId, [FromQuery] string elementType, [FromQuery] Guid firstId, [FromQuery] Guid secondId)
     {
-        // Only an empty elementType is rejected; a missing query string may bind as null and pass
-        // this check.
-        if (elementType == "" || firstId == Guid.Empty || secondId == Guid.Empty)
+        // An empty query value binds as null, so null counts as empty.
+        if (string.IsNullOrEmpty(elementType) || firstId == Guid.Empty || secondId == Guid.Empty)
         {
             return BadRequest($"All parameters are required.");
         }
