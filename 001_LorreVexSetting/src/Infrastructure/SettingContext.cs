@@ -17,6 +17,7 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using ValueType = LorreVex.Setting.Domain.ElementTypeAggregate.ValueType;
@@ -84,13 +85,12 @@ namespace LorreVex.Setting.Infrastructure
         {
             var table = SnapshotTables[category];
             var set = Set<SettingSnapshotEntity>(table);
-            bool Same(SettingSnapshotEntity x) => x.DraftId == draftId && x.Revision == revision
+            Expression<Func<SettingSnapshotEntity, bool>> same = x => x.DraftId == draftId && x.Revision == revision
                 && x.ElementType == elementType && x.Property == property && x.UniqueKey == uniqueKey;
 
             // Every snapshot table shares the class, so tracked rows are told apart by their table.
-            var row = ChangeTracker.Entries<SettingSnapshotEntity>().Where(x => x.Metadata.Name == table).Select(x => x.Entity).FirstOrDefault(Same)
-                ?? set.FirstOrDefault(x => x.DraftId == draftId && x.Revision == revision
-                    && x.ElementType == elementType && x.Property == property && x.UniqueKey == uniqueKey);
+            var row = ChangeTracker.Entries<SettingSnapshotEntity>().Where(x => x.Metadata.Name == table).Select(x => x.Entity).FirstOrDefault(same.Compile())
+                ?? set.FirstOrDefault(same);
             if (row == null)
             {
                 set.Add(new SettingSnapshotEntity

@@ -68,19 +68,12 @@ public class ConfigurationFileExporter
             return null;
         }
 
-        var drafts = new[]
-        {
-            await FindDraft(await _validationSettingMasterRepository.GetAsync(configuration.ValidationSettingId), validationSetting),
-            await FindDraft(await _extractionSettingMasterRepository.GetAsync(configuration.FirstModelExtractionSettingId), firstModelExtractionSetting),
-            await FindDraft(await _extractionSettingMasterRepository.GetAsync(configuration.SecondModelExtractionSettingId), secondModelExtractionSetting),
-            await FindDraft(await FindCustomizeUtilityMaster(configuration), customizeUtility),
-        };
-        if (drafts.Any(x => x == null))
+        if (await FindDrafts(configuration, validationSetting, firstModelExtractionSetting, secondModelExtractionSetting, customizeUtility) is not { } drafts)
         {
             return null;
         }
 
-        var revisions = drafts.Select(x => new DraftRevision(x!.Value.Draft.Id, x.Value.Revision ?? x.Value.Draft.Revision)).ToList();
+        var revisions = drafts.Select(x => new DraftRevision(x.Draft.Id, x.Revision ?? x.Draft.Revision)).ToList();
         return new DraftRevisionSet
         {
             Validation = revisions[0],
@@ -122,17 +115,13 @@ public class ConfigurationFileExporter
             return null;
         }
 
-        var validation = await FindDraft(await _validationSettingMasterRepository.GetAsync(configuration.ValidationSettingId), validationSetting);
-        var firstModel = await FindDraft(await _extractionSettingMasterRepository.GetAsync(configuration.FirstModelExtractionSettingId), firstModelExtractionSetting);
-        var secondModel = await FindDraft(await _extractionSettingMasterRepository.GetAsync(configuration.SecondModelExtractionSettingId), secondModelExtractionSetting);
-        var customizeUtilityDraft = await FindDraft(await FindCustomizeUtilityMaster(configuration), customizeUtility);
-        if (validation == null || firstModel == null || secondModel == null || customizeUtilityDraft == null)
+        if (await FindDrafts(configuration, validationSetting, firstModelExtractionSetting, secondModelExtractionSetting, customizeUtility) is not { } drafts)
         {
             return null;
         }
 
-        var table = await _customizeTableHandler.Export(configuration, validation.Value, firstModel.Value, secondModel.Value);
-        return await Zip(table, customizeUtilityDraft, await FindDraft(await FindParameterFileMaster(configuration), parameterFile));
+        var table = await _customizeTableHandler.Export(configuration, drafts[0], drafts[1], drafts[2]);
+        return await Zip(table, drafts[3], await FindDraft(await FindParameterFileMaster(configuration), parameterFile));
     }
 
     public async Task<byte[]?> ExportCustomizeUtility(Guid configurationId, (Guid? draftId, int? revision) customizeUtility)
@@ -166,6 +155,26 @@ public class ConfigurationFileExporter
     {
         using var stream = archive.CreateEntry(name).Open();
         await stream.WriteAsync(content);
+    }
+
+    /// <summary>
+    /// The drafts of the validation setting, of each model's extraction setting and of the customize
+    /// utility, in that order; null when one of them is missing.
+    /// </summary>
+    private async Task<(Draft Draft, int? Revision)[]?> FindDrafts(ValidationConfiguration configuration,
+        (Guid? draftId, int? revision) validationSetting,
+        (Guid? draftId, int? revision) firstModelExtractionSetting,
+        (Guid? draftId, int? revision) secondModelExtractionSetting,
+        (Guid? draftId, int? revision) customizeUtility)
+    {
+        var drafts = new[]
+        {
+            await FindDraft(await _validationSettingMasterRepository.GetAsync(configuration.ValidationSettingId), validationSetting),
+            await FindDraft(await _extractionSettingMasterRepository.GetAsync(configuration.FirstModelExtractionSettingId), firstModelExtractionSetting),
+            await FindDraft(await _extractionSettingMasterRepository.GetAsync(configuration.SecondModelExtractionSettingId), secondModelExtractionSetting),
+            await FindDraft(await FindCustomizeUtilityMaster(configuration), customizeUtility),
+        };
+        return drafts.Any(x => x == null) ? null : drafts.Select(x => x!.Value).ToArray();
     }
 
     private async Task<CustomizeUtilityMaster?> FindCustomizeUtilityMaster(ValidationConfiguration configuration)
