@@ -64,6 +64,8 @@ public class EditTests(SettingServiceFixture service)
         var read = await _client.Get($"{Draft}/{draftId}/mappingSettings?typeKey=Pipe&propertyKey=Name");
         Assert.Equal((3m, false), ((decimal)read["weight"], (bool)read["mandatory"]));
         Assert.Equal(HttpStatusCode.BadRequest, (await _client.GetAsync($"{Draft}/{draftId}/mappingSettings")).StatusCode);
+        var (status, body) = await _client.Send(HttpMethod.Put, $"{Draft}/mappingSettings", new { draftId, typeKey = "Pump", propertyKey = "Name", weight = 1 });
+        Assert.Equal((HttpStatusCode.BadRequest, "Unknown element type"), (status, body.ToString()));
     }
 
     [Fact]

@@ -62,6 +62,22 @@ public class UndoRedoTests(SettingServiceFixture service)
         var redone = await Walk("redo", draftId, 4);
         Assert.Equal((4, 4m), ((int)redone["sequence"], await Weight(draftId)));
         Assert.Empty(await Sequences($"{Settings}/events/{draftId}/redoable"));
+
+        await Walk("undo", draftId, 4);
+        Assert.Equal((4, 4m), ((int)(await Walk("redo", draftId, 3))["sequence"], await Weight(draftId)));
+    }
+
+    [Fact]
+    public async Task UndoTakesTheValueFromBeforeTheEditNotFromAnotherDraftOfTheSameVersion()
+    {
+        var draft = (await _client.ImportSample())["validationSettingDraft"];
+        var (_, other) = await _client.Send(HttpMethod.Post, $"{Settings}/validation/draft", new { id = (string)draft["masterId"] });
+        await SetWeight((string)other["id"], 5);
+        await SetWeight((string)draft["id"], 3);
+
+        await Walk("undo", (string)draft["id"], 2);
+
+        Assert.Equal(2m, await Weight((string)draft["id"]));
     }
 
     [Fact]

@@ -54,7 +54,7 @@ namespace LorreVex.Setting.Domain.CategoryComparisonFilterAggregate
 
         public void Update(Draft draft, bool isEnabled)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 IsEnabled = isEnabled;
 

@@ -59,7 +59,7 @@ namespace LorreVex.Setting.Domain.ComparingSettingAggregate
 
         public void Update(Draft draft, ExecutionType executionType, ILogicSettingData logicData)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 ExecutionType = executionType;
                 logicData.Apply(draft, Logic);
@@ -70,7 +70,7 @@ namespace LorreVex.Setting.Domain.ComparingSettingAggregate
 
         public void Enable(Draft draft)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 ExecutionType = ExecutionType.Compare;
 
@@ -80,7 +80,7 @@ namespace LorreVex.Setting.Domain.ComparingSettingAggregate
 
         public void Disable(Draft draft)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 ExecutionType = ExecutionType.NotCompare;
 

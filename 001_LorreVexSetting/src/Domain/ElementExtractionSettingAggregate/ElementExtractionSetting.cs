@@ -75,7 +75,7 @@ namespace LorreVex.Setting.Domain.ElementExtractionSettingAggregate
         {
             // Both logic settings and the Updated event are applied within one edit, so a fixed
             // draft throws before any change.
-            draft.TryEdit(draft.Id, () => 
+            draft.TryEdit(DraftId, () => 
             {
                 extractionLogicData.Apply(draft, _extractionLogicSetting);
                 displayNameLogicData.Apply(draft, _displayNameLogicSetting);

@@ -48,7 +48,7 @@ namespace LorreVex.Setting.Domain.ElementTypeSettingAggregate
 
         public void Update(Draft draft, ExecutionType executionType)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 ExecutionType = executionType;
 

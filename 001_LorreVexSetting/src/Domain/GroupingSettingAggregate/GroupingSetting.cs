@@ -76,7 +76,7 @@ namespace LorreVex.Setting.Domain.GroupingSettingAggregate
 
         public void Enable(Draft draft)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 IsEnabled = true;
 
@@ -86,7 +86,7 @@ namespace LorreVex.Setting.Domain.GroupingSettingAggregate
 
         public void Disable(Draft draft)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 IsEnabled = false;
 

@@ -63,7 +63,7 @@ namespace LorreVex.Setting.Domain.MappingSettingAggregate
 
         public void Update(Draft draft, MappingWeight weight, bool mandatory, bool isEnabled, ILogicSettingData logicData)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 Weight = weight;
                 Mandatory = mandatory;
@@ -80,7 +80,7 @@ namespace LorreVex.Setting.Domain.MappingSettingAggregate
 
         private void SetEnabled(Draft draft, bool isEnabled)
         {
-            draft.TryEdit(draft.Id, () =>
+            draft.TryEdit(DraftId, () =>
             {
                 IsEnabled = isEnabled;
 

@@ -18,8 +18,8 @@ namespace LorreVex.Setting.API.Application.Commands;
 
 
 /// <summary>
-/// Redo request: Sequence is the event the client last saw as applied; redo goes up to the step
-/// just before the next non-draft event after it.
+/// Redo request: Sequence is the event the client last saw as applied; redo replays the step after
+/// it and goes up to the step just before the next non-draft event after that step.
 /// </summary>
 public class RedoCommand
 {
@@ -79,8 +79,9 @@ public class RedoCommandHandler : ICommandHandler<RedoCommand, UndoRedoResult>
                 var currentSequence = _eventRepository.GetCurrentSequence(draft.Id);
 
                 // やり直し対象のシーケンスを算出する。
+                var redoneSequence = _eventRepository.GetNextSequence(draft.Id, request.Sequence) ?? request.Sequence;
                 var targetSequence = _context.Events
-                    .Where(x => x.DraftId == draft.Id && x.Sequence > request.Sequence && x.Category != EventCategory.Draft.Id)
+                    .Where(x => x.DraftId == draft.Id && x.Sequence > redoneSequence && x.Category != EventCategory.Draft.Id)
                     .OrderBy(x => x.Sequence)
                     .FirstOrDefault()?.Sequence is int seq
                     ? _eventRepository.GetPrevSequence(draft.Id, seq)

@@ -5,6 +5,7 @@ using LorreVex.Setting.Domain.ComparingSettingAggregate;
 using LorreVex.Setting.Domain.DraftAggregate;
 using LorreVex.Setting.Domain.DomainService;
 using LorreVex.Setting.Domain.ElementTypeAggregate;
+using LorreVex.Setting.Domain.Exceptions;
 using LorreVex.Setting.Domain.LogicAggregate;
 using LorreVex.Share.API.Application.Commands;
 
@@ -91,7 +92,8 @@ public class SaveComparingSettingCommand
             async draft =>
             {
                 // 要素情報の取得
-                var elementType = await _elementTypeRepository.GetByKeyAsync(request.TypeKey);
+                var elementType = await _elementTypeRepository.GetByKeyAsync(request.TypeKey)
+                    ?? throw new SettingDomainException("Unknown element type");
                 // The property comes from the element type's own definition, so PropertyKey has to
                 // belong to TypeKey.
                 var property = elementType.FindProperty(request.PropertyKey);
@@ -131,7 +133,7 @@ public class SaveComparingSettingCommand
             var logic = await _logicRepository.GetAsync(command.LogicId.Value);
             // LogicParameters is read only when a logic is chosen; every parameter keeps its name
             // and value for the chosen logic.
-            var logicParameterValueData = command.LogicParameters.Select(x => new ParameterValueData(x.ParameterName, x.Value));
+            var logicParameterValueData = command.LogicParameters?.Select(x => new ParameterValueData(x.ParameterName, x.Value)) ?? [];
             return new LogicSettingData(logic, logicParameterValueData);
         }
         else

@@ -3,6 +3,7 @@ using LorreVex.Setting.Domain.Common;
 using LorreVex.Setting.Domain.DomainService;
 using LorreVex.Setting.Domain.DraftAggregate;
 using LorreVex.Setting.Domain.ElementTypeAggregate;
+using LorreVex.Setting.Domain.Exceptions;
 using LorreVex.Setting.Domain.GroupingSettingAggregate;
 using LorreVex.Setting.Domain.SimpleGroupingLogicAggregate;
 using LorreVex.Share.API.Application.Commands;
@@ -38,9 +39,9 @@ public class SaveGroupingSettingCommandHandler : ICommandHandler<SaveGroupingSet
         // draft; the lambda's return value becomes the handler's result.
         var result = await _applicationService.Edit<GroupingSetting>(request.DraftId, async draft => 
         {
-            var type = await _elementTypeRepository.GetByKeyAsync(request.TypeKey);
-            // The property is resolved before the lookup so a new setting can be built from it; no
-            // null check is made on the type here, unlike the type-setting handler.
+            var type = await _elementTypeRepository.GetByKeyAsync(request.TypeKey)
+                ?? throw new SettingDomainException("Unknown element type");
+            // The property is resolved before the lookup so a new setting can be built from it.
             var property = type.FindProperty(request.PropertyKey);
             var groupingSetting = await _groupingSettingRepository.Find(draft.Id, request.TypeKey, request.PropertyKey);
 

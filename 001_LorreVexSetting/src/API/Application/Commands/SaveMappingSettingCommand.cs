@@ -5,6 +5,7 @@ using LorreVex.Setting.Domain.DomainService;
 using LorreVex.Setting.Domain.LogicAggregate;
 using LorreVex.Setting.Domain.MappingSettingAggregate;
 using LorreVex.Setting.Domain.ElementTypeAggregate;
+using LorreVex.Setting.Domain.Exceptions;
 using LorreVex.Share.API.Application.Commands;
 
 namespace LorreVex.Setting.API.Application.Commands;
@@ -61,7 +62,8 @@ public class SaveMappingSettingCommandHandler : ICommandHandler<SaveMappingSetti
         var setting = await _applicationService.Edit<MappingSetting>(request.DraftId,
                     async draft =>
                     {
-                        var type = await _elementTypeRepository.GetByKeyAsync(request.TypeKey);
+                        var type = await _elementTypeRepository.GetByKeyAsync(request.TypeKey)
+                            ?? throw new SettingDomainException("Unknown element type");
                         var property = type.FindProperty(request.PropertyKey);
                         // Logic data is built before the existing setting is looked up, so both
                         // the create and the update branch receive the same value.
@@ -97,7 +99,7 @@ public class SaveMappingSettingCommandHandler : ICommandHandler<SaveMappingSetti
         if (command.LogicId.GetValueOrDefault() != default)
         {
             var logic = await _logicRepository.GetAsync(command.LogicId.Value);
-            var parameterValues = command.LogicParameters.Select(x => new ParameterValueData(x.ParameterName, x.Value));
+            var parameterValues = command.LogicParameters?.Select(x => new ParameterValueData(x.ParameterName, x.Value)) ?? [];
             return new LogicSettingData(logic, parameterValues);
         }
 

@@ -368,9 +368,9 @@ public class UndoCommandHandler
 
     /// <summary>
     /// Matches events of the same master, category, element type and property that come before this
-    /// one: any event of another draft, or an earlier sequence of the same draft. Results are
-    /// ordered by the owning draft's base version, then sequence, so LastOrDefault gives the
-    /// nearest predecessor.
+    /// one: any event of a draft on an older base version, or an earlier sequence of the same draft.
+    /// Results are ordered by the owning draft's base version, then sequence, so LastOrDefault gives
+    /// the nearest predecessor.
     /// </summary>
     private IQueryable<EventEntity> GetPrevSameEventEntities(EventEntity eventEntity, bool notCheckType = true)
     {
@@ -387,6 +387,8 @@ public class UndoCommandHandler
                 e => e.DraftId,
                 d => d.Id,
                 (e, d) => new { Event = e, Version = d.BaseVersion })
+            .Where(x => x.Event.DraftId == eventEntity.DraftId
+                || x.Version < context.Drafts.Where(d => d.Id == eventEntity.DraftId).Select(d => d.BaseVersion).First())
             .OrderBy(x => x.Version)
             .ThenBy(x => x.Event.Sequence)
             .Select(x => x.Event);
