@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace LorreVex.Report.Tests;
 
@@ -109,6 +110,26 @@ public class ProjectFileTests(TwoServicesFixture services)
         Assert.DoesNotContain("cadvalidator.prm", withoutParameterFile.Keys);
         var again = await ImportProject(exported.Select(x => (x.Key, x.Value)).ToArray());
         Assert.Equal("1.7.0", (string)again["metadata"]["version"]);
+    }
+
+    /// <summary>
+    /// A run cancelled before the tool starts ends as a failed run of the tool, which is stopped
+    /// before it writes anything.
+    /// </summary>
+    [Fact]
+    public async Task AValidatorRunCancelledBeforeItStartsIsStopped()
+    {
+        var work = Directory.CreateTempSubdirectory().FullName;
+        var provider = new ServiceCollection().AddLogging().BuildServiceProvider();
+        var output = Path.Combine(work, "output.json");
+
+        var error = await Record.ExceptionAsync(() => new LorreVex.Report.API.Application.CadValidatorExecutor(provider).UpdatePreview(
+            Path.Combine(TwoServicesFixture.RepositoryRoot, "stubs", "cadvalidator"), work, work, ReportServiceFixture.DataPath("configurator.json"),
+            output, Path.Combine(work, "grouping.json"), new CancellationToken(true)));
+
+        Assert.StartsWith("cadvalidator failed", error?.Message);
+        Assert.False(File.Exists(output));
+        Directory.Delete(work, true);
     }
 
     [Fact]

@@ -34,12 +34,19 @@ public class CadValidatorExecutor
         {
             using var process = new Process();
             // The callback may fire before the process starts or after it exits, so it checks
-            // HasExited before killing.
-            var registration = cancellationToken.Register(() =>
+            // HasExited before killing; before the start there is nothing to kill yet, and the
+            // process is killed as soon as it starts.
+            using var registration = cancellationToken.Register(() =>
             {
-                if (!process.HasExited)
+                try
                 {
-                    process.Kill(true);
+                    if (!process.HasExited)
+                    {
+                        process.Kill(true);
+                    }
+                }
+                catch (InvalidOperationException)
+                {
                 }
             });
 
@@ -50,7 +57,8 @@ public class CadValidatorExecutor
                 customizeFolder,
                 configuratorFilePath,
                 outputConfiguratorFilePath,
-                outputGroupingResultFilePath);
+                outputGroupingResultFilePath,
+                cancellationToken);
 
             // Unregistered only after the process has ended, so a late cancellation never kills a
             // process that is already gone.
@@ -75,7 +83,8 @@ public class CadValidatorExecutor
         string customizeFolder,
         string configuratorFile,
         string outputConfiguratorFile,
-        string outputGroupingResultFile)
+        string outputGroupingResultFile,
+        CancellationToken cancellationToken)
     {
         var logPath = Path.Combine(workFolder, "output.log");
         var prmPath = Path.Combine(workFolder, "cadvalidator.prm");
@@ -101,7 +110,7 @@ public class CadValidatorExecutor
         process.StartInfo.ArgumentList.Add($"-g{outputGroupingResultFile}");
         process.StartInfo.ArgumentList.Add($"-c{outputPrmPath}");
         process.StartInfo.ArgumentList.Add($"-l{logPath}");
-        var result = executeProcessAndOutputLog(process, workFolder, "UpdatePreview");
+        var result = executeProcessAndOutputLog(process, workFolder, "UpdatePreview", cancellationToken);
         return result;
     }
 
@@ -120,11 +129,17 @@ public class CadValidatorExecutor
         return Task.Factory.StartNew(() =>
         {
             using var process = new Process();
-            var registration = cancellationToken.Register(() =>
+            using var registration = cancellationToken.Register(() =>
             {
-                if (!process.HasExited)
+                try
                 {
-                    process.Kill(true);
+                    if (!process.HasExited)
+                    {
+                        process.Kill(true);
+                    }
+                }
+                catch (InvalidOperationException)
+                {
                 }
             });
 
@@ -134,7 +149,8 @@ public class CadValidatorExecutor
                 workFolder,
                 pairElementsPropertyListPath,
                 pairElementsScoresPath,
-                elementMapFilePath);
+                elementMapFilePath,
+                cancellationToken);
 
             registration.Unregister();
 
@@ -155,7 +171,8 @@ public class CadValidatorExecutor
         string workFolder,
         string pairElementsPropertyListPath,
         string pairElementsScoresPath,
-        string? elementMapFilePath)
+        string? elementMapFilePath,
+        CancellationToken cancellationToken)
     {
         var logPath = Path.Combine(workFolder, "output.log");
         var outputPrmPath = Path.Combine(workFolder, "output_cadvalidator.prm");
@@ -177,7 +194,7 @@ public class CadValidatorExecutor
         process.StartInfo.ArgumentList.Add($"-o{pairElementsScoresPath}");
         process.StartInfo.ArgumentList.Add($"-c{outputPrmPath}");
         process.StartInfo.ArgumentList.Add($"-l{logPath}");
-        var result = executeProcessAndOutputLog(process, workFolder, "CalculateScoresForPairElements");
+        var result = executeProcessAndOutputLog(process, workFolder, "CalculateScoresForPairElements", cancellationToken);
         return result;
     }
 
@@ -187,7 +204,7 @@ public class CadValidatorExecutor
     /// Both output streams are redirected and collected so they can be written to stdout.log and
     /// stderr.log in the work folder after the run.
     /// </summary>
-    private int executeProcessAndOutputLog(Process process, string workFolder, string taskNameForLog)
+    private int executeProcessAndOutputLog(Process process, string workFolder, string taskNameForLog, CancellationToken cancellationToken)
     {
         ProcessStartInfo processStartInfo = process.StartInfo;
         processStartInfo.UseShellExecute = false;
@@ -196,12 +213,12 @@ public class CadValidatorExecutor
 
         string stdOut = "";
         processStartInfo.RedirectStandardOutput = true;
-        // Lines are joined without separators, so the saved logs lose their line breaks.
-        process.OutputDataReceived += (sender, e) => stdOut += e.Data;
+        // Each line is kept with its line break, so the saved logs read as the tool printed them.
+        process.OutputDataReceived += (sender, e) => { if (e.Data != null) stdOut += e.Data + Environment.NewLine; };
 
         string stdErr = "";
         processStartInfo.RedirectStandardError = true;
-        process.ErrorDataReceived += (sender, e) => stdErr += e.Data;
+        process.ErrorDataReceived += (sender, e) => { if (e.Data != null) stdErr += e.Data + Environment.NewLine; };
 
         var task = taskNameForLog;
         // The command line is built for logging only; the process gets its arguments from
@@ -212,6 +229,11 @@ public class CadValidatorExecutor
         stopwatch.Start();
 
         process.Start();
+        // A cancellation that came before the start found nothing to kill.
+        if (cancellationToken.IsCancellationRequested)
+        {
+            process.Kill(true);
+        }
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         // WaitForExit with no timeout blocks until the tool ends or is killed by cancellation.

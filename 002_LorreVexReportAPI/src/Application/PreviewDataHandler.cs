@@ -227,8 +227,8 @@ namespace LorreVex.Report.API.Application
                 var instancePairSecondAliasIndexes = new HashSet<int>();
                 var instancePairs = new List<LorreVex.Report.Domain.Mapping.InstancePairAggregate.InstancePair>();
                 var instanceResults = new List<InstanceResult>();
-                // Unlike the other sections, InstancePairs is not defaulted. A file with no
-                // instance pairs throws here, and Import returns null.
+                // As with the other sections, a file with no instance pairs imports none.
+                previewData.InstancePairs ??= new List<PreviewData.InstancePair>();
                 previewData.InstancePairs.ForEach(x =>
                 {
                     (var instancePair, var instanceResult) = CreateInstancePairAndResult(x, configuratorFile, cache);
@@ -396,10 +396,9 @@ namespace LorreVex.Report.API.Application
                 
                 previewData.FirstModel = await ExportModel(configuratorFile.FirstModelId);
                 previewData.SecondModel = await ExportModel(configuratorFile.SecondModelId);
-                // ExportPairAndResult is async void and is not awaited. If any of its awaits
-                // completes asynchronously, the pair lists can still be filling after Export
-                // returns, and its exceptions are not caught by this try block.
-                ExportPairAndResult(configuratorFile, previewData);
+                // The pair lists are complete before Export goes on, and a failure while filling
+                // them is caught by this try block.
+                await ExportPairAndResult(configuratorFile, previewData);
 
                 await ExportGroupingResults(configuratorFile, groupingResultData);
                 ExportElementTypeSettings(configuratorFile, previewData);
@@ -537,9 +536,10 @@ namespace LorreVex.Report.API.Application
         /// differences and B-rep results. Each is tagged with the owner's ResultId and first-side
         /// enfid, which is how the import's GetComponentPair finds the owner again. Each result is
         /// expected to have an integrated row; if the lookup returns null, the ResultId access
-        /// throws.
+        /// throws. A row stored without a ResultId gives its own id instead, so the export can be
+        /// imported again.
         /// </summary>
-        private async void ExportPairAndResult(ConfiguratorFile configuratorFile, PreviewData.PreviewData data)
+        private async Task ExportPairAndResult(ConfiguratorFile configuratorFile, PreviewData.PreviewData data)
         {
             data.ComponentPairs ??= new List<PreviewData.ComponentPair>();
             data.ElementPairs ??= new List<PreviewData.ElementPair>();
@@ -555,7 +555,7 @@ namespace LorreVex.Report.API.Application
                 
                 var compoPairData = new PreviewData.ComponentPair
                 {
-                    ResultId = integratedResult.ResultId.ToString(),
+                    ResultId = (integratedResult.ResultId ?? integratedResult.Id).ToString(),
                     FirstComponentEnfid = await GetComponentEnfIdOrNull(compoPair.FirstComponentId),
                     SecondComponentEnfid = await GetComponentEnfIdOrNull(compoPair.SecondComponentId),
                     Result = compoPair.Result?.ToString(),
@@ -570,7 +570,7 @@ namespace LorreVex.Report.API.Application
                     
                     var elementPairData = new PreviewData.ElementPair
                     {
-                        ResultId = elementIntegratedResult.ResultId.ToString(),
+                        ResultId = (elementIntegratedResult.ResultId ?? elementIntegratedResult.Id).ToString(),
                         OwnerComponentPairResultId = compoPairData.ResultId,
                         ComponentPairFirstEnfid = compoPairData.FirstComponentEnfid,
                         FirstElementEnfid = await GetElementEnfIdOrNull(elementPair.FirstElementId),
@@ -601,7 +601,7 @@ namespace LorreVex.Report.API.Application
                     
                     var geomDiffResultData = new PreviewData.GeomDiffResult
                     {
-                        ResultId = geomDiffIntegratedResult.ResultId.ToString(),
+                        ResultId = (geomDiffIntegratedResult.ResultId ?? geomDiffIntegratedResult.Id).ToString(),
                         OwnerComponentPairResultId = compoPairData.ResultId,
                         ComponentPairFirstEnfid = compoPairData.FirstComponentEnfid,
                         GeomDiffType = geomDiffResult.GeomDiffType,
@@ -621,7 +621,7 @@ namespace LorreVex.Report.API.Application
 
                     var brepAttrResultData = new PreviewData.BrepAttrResult()
                     {
-                        ResultId = brepIntegratedResult.ResultId.ToString(),
+                        ResultId = (brepIntegratedResult.ResultId ?? brepIntegratedResult.Id).ToString(),
                         OwnerComponentPairResultId = compoPairData.ResultId,
                         ComponentPairFirstEnfid = compoPairData.FirstComponentEnfid,
                         BrepAttrType = brepAttrResult.BrepAttrType,
@@ -644,7 +644,7 @@ namespace LorreVex.Report.API.Application
 
                 var instancePairData = new PreviewData.InstancePair
                 {
-                    ResultId = instanceIntegratedResult.ResultId.ToString(),
+                    ResultId = (instanceIntegratedResult.ResultId ?? instanceIntegratedResult.Id).ToString(),
                     FirstInstanceAliasIndex = await GetInstanceAliasIndexOrNull(instancePair.FirstInstanceId),
                     SecondInstanceAliasIndex = await GetInstanceAliasIndexOrNull(instancePair.SecondInstanceId),
                     Result = instancePair.Result?.ToString(),
@@ -1066,8 +1066,8 @@ namespace LorreVex.Report.API.Application
                     var compoPair = result == Domain.Type.Result.SourceOnly ? cache.GetComponentPairByFirstEnfId(x.OwnerComponent) : cache.GetComponentPairBySecondEnfId(x.OwnerComponent);
 
                     var elementPair = new LorreVex.Report.Domain.Mapping.ElementPairAggregate.ElementPair(compoPair, 
-                        cache.PullElement(x.Enfid, ImportCache.ModelSide.First), 
-                        cache.PullElement(x.Enfid, ImportCache.ModelSide.Second),
+                        result == Domain.Type.Result.SourceOnly ? cache.PullElement(x.Enfid, ImportCache.ModelSide.First) : null, 
+                        result == Domain.Type.Result.TargetOnly ? cache.PullElement(x.Enfid, ImportCache.ModelSide.Second) : null,
                         null);
                     // Every property of a one-sided element gets the same SourceOnly or TargetOnly
                     // result, with UsingEnf set to false.
@@ -1091,8 +1091,8 @@ namespace LorreVex.Report.API.Application
                 {
                     var componentPair = new LorreVex.Report.Domain.Mapping.ComponentPairAggregate.ComponentPair(
                         configuratorFile,
-                        cache.PullComponent(x.Enfid, ImportCache.ModelSide.First),
-                        cache.PullComponent(x.Enfid, ImportCache.ModelSide.Second),
+                        result == Domain.Type.Result.SourceOnly ? cache.PullComponent(x.Enfid, ImportCache.ModelSide.First) : null,
+                        result == Domain.Type.Result.TargetOnly ? cache.PullComponent(x.Enfid, ImportCache.ModelSide.Second) : null,
                         null);
                     
                     componentPairs.Add(componentPair);
@@ -1103,8 +1103,8 @@ namespace LorreVex.Report.API.Application
                         {
                             var elementPair = new LorreVex.Report.Domain.Mapping.ElementPairAggregate.ElementPair(
                                 componentPair,
-                                cache.PullElement(elem.Enfid, ImportCache.ModelSide.First),
-                                cache.PullElement(elem.Enfid, ImportCache.ModelSide.Second),
+                                result == Domain.Type.Result.SourceOnly ? cache.PullElement(elem.Enfid, ImportCache.ModelSide.First) : null,
+                                result == Domain.Type.Result.TargetOnly ? cache.PullElement(elem.Enfid, ImportCache.ModelSide.Second) : null,
                                 null);
                             var elementResult = new ElementResult(configuratorFile, elementPair, elem.Properties.Select(e => new ElementPropertyResult(e.Key, result, false)));
                             
@@ -1125,12 +1125,13 @@ namespace LorreVex.Report.API.Application
             modelData.Instances.ForEach(x =>
             {
                 // Paired status is decided by alias index on this side only. Instance pairs whose
-                // side was null never mark anything as paired.
+                // side was null never mark anything as paired. The pair takes the instance of this
+                // side alone, as alias indexes of the two models are unrelated.
                 if (!instancePairSideAliasIndexes.Contains(x.AliasIndex))
                 {
                     var instancePair = new LorreVex.Report.Domain.Mapping.InstancePairAggregate.InstancePair(configuratorFile, 
-                        cache.PullInstance(x.AliasIndex, ImportCache.ModelSide.First),
-                        cache.PullInstance(x.AliasIndex, ImportCache.ModelSide.Second),
+                        result == Domain.Type.Result.SourceOnly ? cache.PullInstance(x.AliasIndex, ImportCache.ModelSide.First) : null,
+                        result == Domain.Type.Result.TargetOnly ? cache.PullInstance(x.AliasIndex, ImportCache.ModelSide.Second) : null,
                         null);
                     var instanceResult = new InstanceResult(configuratorFile, instancePair, x.Properties.Select(e => new InstancePropertyResult(e.Key, result)));
 

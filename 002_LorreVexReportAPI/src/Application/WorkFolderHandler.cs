@@ -57,20 +57,20 @@ public class WorkFolderHandler(IServiceProvider _serviceProvider, string workBas
     /// <returns></returns>
     public async Task<WorkFolderHandlerResult<T>> RunOnTempFolder<T>(Func<string, Task<T>> func)
     {
+        string? workFolder = null;
         try
         {
             // フォルダを作成。バックグランド処理中にこのフォルダを作業スペースとして利用する。
             var baseFolder = string.IsNullOrEmpty(workBaseFolder) ? Path.Combine(Path.GetTempPath(), "Elysium", "CvReport") : workBaseFolder;
             // A new GUID per call keeps concurrent runs from sharing a work folder.
-            string workFolder = Path.Combine(baseFolder, Guid.NewGuid().ToString());
+            workFolder = Path.Combine(baseFolder, Guid.NewGuid().ToString());
             Directory.CreateDirectory(workFolder);
 
             // Delegate にフォルダをパラメータで渡して更に待機させる。
             // この処理が終了したら そのフォルダを削除したうえで、戻り値を返す。
             var result = await func(workFolder);
 
-            // Deletion happens only after func succeeds; if func throws, the catch below runs and
-            // the folder is left on disk.
+            // Deletion happens after func succeeds; if func throws, the catch below deletes it.
             DeleteDirectoryIgnoringError(workFolder);
 
             return WorkFolderHandlerResult<T>.Succeeded(result);
@@ -80,6 +80,10 @@ public class WorkFolderHandler(IServiceProvider _serviceProvider, string workBas
             // Exceptions are logged and turned into a Failed result, so callers never see them
             // thrown.
             _logger.LogError("Failed to run on work folder: {Message}\n{StackTrace}", e.Message, e.StackTrace);
+            if (Directory.Exists(workFolder))
+            {
+                DeleteDirectoryIgnoringError(workFolder);
+            }
             return WorkFolderHandlerResult<T>.Failed(e.Message);
         }
     }

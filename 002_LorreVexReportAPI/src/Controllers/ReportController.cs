@@ -194,10 +194,7 @@ public class ReportController : Controller
                     }
                 }
 
-                // The customize table is uploaded with the whole zip before the bundle is opened
-                // or its version checked, so a bundle that later fails here has already been
-                // uploaded.
-                var configuration = await _settingServiceQueries.UploadCustomizeTable(settingServiceUrl, filePath, name, comment);
+                ValidationConfiguration? configuration;
                 ProjectFileMetadata metadata;
                 Guid previewMasterId, configuratorFileId;
 
@@ -235,6 +232,11 @@ public class ReportController : Controller
 
                         using (var stream = validatorResultFile.Open())
                         {
+                            // The customize table is uploaded with the whole zip only once the
+                            // bundle's version and its configurator.json have been found, so a
+                            // bundle refused above leaves nothing on the setting service.
+                            configuration = await _settingServiceQueries.UploadCustomizeTable(settingServiceUrl, filePath, name, comment);
+
                             // grouping_result.jsonがない場合は null とする
                             var groupingResultFile = archive.Entries.FirstOrDefault(x => x.FullName.Equals("grouping_result.json"));
                             PreviewMaster previewMaster;

@@ -177,9 +177,9 @@ namespace LorreVex.Report.API.Queries
                             WHEN componentPair.[Result] IS NOT NULL THEN componentPair.[Result]
                             WHEN componentPair.[FirstComponentId] IS NULL THEN {Result.TargetOnly.Id}
                             WHEN componentPair.[SecondComponentId] IS NULL THEN {Result.SourceOnly.Id}
-                            WHEN typeSummary.[Diff] IS NULL THEN {Result.Same.Id}
+                            WHEN typeSummary.[Diff] IS NULL AND brepAttrTypeSummary.[Diff] IS NULL AND geomDiffTypeSummary.[Diff] IS NULL THEN {Result.Same.Id}
                             WHEN Count(typeSummary.Diff > 0 OR typeSummary.SourceOnly > 0 OR typeSummary.TargetOnly > 0 OR NULL) > 0 THEN {Result.Diff.Id}
-                            WHEN brepAttrTypeSummary.[Diff] IS NULL THEN {Result.Same.Id}
+                            WHEN brepAttrTypeSummary.[Diff] IS NULL AND geomDiffTypeSummary.[Diff] IS NULL THEN {Result.Same.Id}
                             WHEN Count(brepAttrTypeSummary.Diff > 0 OR brepAttrTypeSummary.SourceOnly > 0 OR brepAttrTypeSummary.TargetOnly > 0 OR NULL) > 0 THEN {Result.Diff.Id}
                             WHEN geomDiffTypeSummary.[Diff] IS NULL THEN {Result.Same.Id}
                             WHEN Count(geomDiffTypeSummary.Diff > 0 OR NULL) > 0 THEN {Result.Diff.Id}

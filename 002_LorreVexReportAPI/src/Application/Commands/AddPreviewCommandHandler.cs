@@ -76,8 +76,9 @@ namespace LorreVex.Report.API.Application.Commands
         public async Task<(PreviewMaster master, ConfiguratorFile configuratorFile)> Handle(AddPreviewCommand request,
             CancellationToken cancellationToken)
         {
-            // A missing master is not checked here, so it would fail at AddPreview.
-            var master = await _previewMasterRepository.GetAsync(request.PreviewMasterId);
+            // A missing master fails here, before anything is imported.
+            var master = await _previewMasterRepository.GetAsync(request.PreviewMasterId)
+                ?? throw new KeyNotFoundException($"Preview master {request.PreviewMasterId} is not found.");
 
             ConfiguratorFile configuratorFile;
             if (request.ConfiguratorFileId.HasValue)

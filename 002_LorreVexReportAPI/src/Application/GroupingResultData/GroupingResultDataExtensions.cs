@@ -35,16 +35,18 @@ namespace LorreVex.Report.API.Application.GroupingResultData
                 }
 
                 int number_of_same_results = 0;
+                var matched = new HashSet<GroupingResult>();
 
                 foreach (var self_grouping_result in self.GroupingResults)
                 {
                     foreach (var other_grouping_result in other.GroupingResults)
                     {
-                        if (self_grouping_result.DeepEquals(other_grouping_result, true, self.PersistentIdAliases, other.PersistentIdAliases))
+                        if (!matched.Contains(other_grouping_result) && self_grouping_result.DeepEquals(other_grouping_result, true, self.PersistentIdAliases, other.PersistentIdAliases))
                         {
+                            matched.Add(other_grouping_result);
                             ++number_of_same_results;
                             // Stops at the first match. As in the pair matching, one other result
-                            // may satisfy several self results, so this is a one-way check.
+                            // satisfies one self result at most.
                             break;
                         }
                     }

@@ -58,26 +58,30 @@ namespace LorreVex.Report.API.Application.GroupingResultData
                 // Integer division means a trailing odd element is never checked. For example, a
                 // count of 5 gives 2 pairs.
                 int size = self.CandidatePairs.Count / 2;
+                var matched = new bool[size];
 
                 for (int idx0 = 0; idx0 < size; ++idx0)
                 {
 
                     for (int idx1 = 0; idx1 < size; ++idx1)
                     {
+                        if (matched[idx1])
+                            continue;
                         // Any index outside the alias list throws ArgumentOutOfRangeException
                         // here.
                         if (selfPersistIdAliases[self.CandidatePairs[2 * idx0]] != otherPersistIdAliases[other.CandidatePairs[2 * idx1]])
                             continue;
                         if (selfPersistIdAliases[self.CandidatePairs[(2 * idx0) + 1]] != otherPersistIdAliases[other.CandidatePairs[(2 * idx1) + 1]])
                             continue;
+                        matched[idx1] = true;
                         ++number_of_same_candidate_pairs;
                         break;
                     }
 
                 }
 
-                // Counts the self pairs that found a match, but one other pair can match several
-                // self pairs. For example, self [(x,y),(x,y)] matches other [(x,y),(z,w)].
+                // Counts the self pairs that found a match; each other pair matches one self pair
+                // at most, so self [(x,y),(x,y)] does not match other [(x,y),(z,w)].
                 if (number_of_same_candidate_pairs == size)
                 {
                     return true;

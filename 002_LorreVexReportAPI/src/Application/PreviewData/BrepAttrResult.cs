@@ -87,8 +87,8 @@ public static class BrepAttrExtensions
         {
             return false;
         }
-        // Both sides are passed on with null suppressed; the property comparison dereferences
-        // them, so each result needs both properties set.
+        // Both sides are passed on with null suppressed; the property comparison takes two unset
+        // properties as equal and one unset property as different.
         if (!BrepAttrPropertyExtensions.DeepEquals(self.FirstProperty!, other.FirstProperty!, ignoreOrder))
         {
             return false;
@@ -102,9 +102,8 @@ public static class BrepAttrExtensions
 
     public static IOrderedEnumerable<BrepAttrResult> SortEx(this IEnumerable<BrepAttrResult> self)
     {
-        // Sorting uses a joined string key. Values.ToString() on a List gives its type name rather
-        // than its items, so results that differ only in values keep their input order.
-        return self.OrderBy(x => $"{x.ComponentPairFirstEnfid}-{x.BrepAttrType}-{x.PropertyKey}-{x.FirstProperty?.Values.ToString()}-{x.SecondProperty?.Values.ToString()}");
+        // Sorting uses a joined string key, with the items of each value list joined by ",".
+        return self.OrderBy(x => $"{x.ComponentPairFirstEnfid}-{x.BrepAttrType}-{x.PropertyKey}-{string.Join(",", x.FirstProperty?.Values ?? [])}-{string.Join(",", x.SecondProperty?.Values ?? [])}");
     }
 }
 
@@ -158,6 +157,7 @@ public static class BrepAttrPropertyExtensions
 {
     public static bool DeepEquals(this BrepAttrResultProperty self, BrepAttrResultProperty other, bool ignoreOrder = false)
     {
+        if (self == null || other == null) { return self == other; }
         // ignoreOrder applies to every list, bounding box coordinates included.
         return self.Values.ListEquals(other.Values, ignoreOrder) &&
             self.BoundingBox.ListEquals(other.BoundingBox, ignoreOrder) &&

@@ -118,8 +118,8 @@ public static class ElementPairExtensions
         // skipped, so results from two separate runs can be compared by content alone.
         if (!ignoreResultId && self.ResultId != other.ResultId) return false;
         if (!ignoreResultId && self.OwnerComponentPairResultId != other.OwnerComponentPairResultId) return false;
-        // ComponentPairFirstEnfid is never compared here, unlike in GeomDiffResult, so two pairs
-        // that differ only in that field count as equal.
+        // ComponentPairFirstEnfid is always compared, as in GeomDiffResult.
+        if (self.ComponentPairFirstEnfid != other.ComponentPairFirstEnfid) return false;
         if (self.FirstElementEnfid != other.FirstElementEnfid) return false;
         if (self.SecondElementEnfid != other.SecondElementEnfid) return false;
         if (self.Result != other.Result) return false;
@@ -323,11 +323,11 @@ public class GeomDiffResultCommonProperty
 public static class GeometryDiffCommonPropertyExtensions
 {
     /// <summary>
-    /// The receiver is dereferenced, so a null CommonProperty on the left side fails instead of
-    /// comparing; two null values are not treated as equal.
+    /// Two null values are equal; a null value on one side only is different.
     /// </summary>
     public static bool DeepEquals(this GeomDiffResultCommonProperty self, GeomDiffResultCommonProperty other)
     {
+        if (self == null || other == null) return self == other;
         return self.PolygonInfo == other.PolygonInfo;
     }
 }
@@ -364,6 +364,7 @@ public static class GeometryDiffPropertyExtensions
 {
     public static bool DeepEquals(this GeomDiffResultProperty self, GeomDiffResultProperty other, bool ignoreOrder = false)
     {
+        if (self == null || other == null) return self == other;
         // Each list goes through ListEquals with the given ignoreOrder; the numeric lists are
         // compared as doubles exactly, with no tolerance.
         return self.Feature == other.Feature &&

@@ -49,18 +49,17 @@ public static class DbContextBulkExtentions
 
         var cmd = connection.CreateCommand();
 
-        // Column names and parameter names both come from the property names. Each @Name parameter
-        // therefore matches its bracketed column.
+        // Column names come from the mapping and parameter names from the property names, in the
+        // same order, so each @Name parameter matches its bracketed column.
         cmd.CommandText = $"INSERT INTO [{tableName}] " +
-                          $"({string.Join(", ", propName.Select(x => "[" + x + "]"))}) " +
+                          $"({string.Join(", ", cols.Select(x => "[" + x.GetColumnName() + "]"))}) " +
                           $"VALUES ({string.Join(", ", propName.Select(x => "@" + x))});";
 
         //Dla każdej kolumny zostanie dodany obiekt reprezentujący jego wartość.
         foreach (var prop in cols)
         {
-            // Each parameter is created with the property's CLR type and gets its value before
-            // each execution.
-            var param = new SqliteParameter("@" + prop.Name, prop.ClrType);
+            // Each parameter is created by name and gets its value before each execution.
+            var param = new SqliteParameter { ParameterName = "@" + prop.Name };
             cmd.Parameters.Add(param);
         }
 
@@ -109,18 +108,20 @@ public static class DbContextBulkExtentions
         }
 
         // A command passed in by the caller is reused with its parameters left in place. Only
-        // values are overwritten for each entity.
-        using var dbCmd = dbCommand ?? createDbCommandParameter(connection, entityType);
+        // values are overwritten for each entity. It stays the caller's to dispose; only a
+        // command made here is disposed here.
+        using var ownCmd = dbCommand is null ? createDbCommandParameter(connection, entityType) : null;
+        var dbCmd = dbCommand ?? ownCmd;
 
         //Dla wszystkich parametrów są mapowane ich wartości
         foreach (var entity in entities)
         {
             //Dla wszystkich kolumn do przeniesienia są przypisane wartości do parametrów.
             foreach (var prop in cols)
-            if (!prop.IsForeignKey())
+            if (!prop.GetContainingForeignKeys().Any(x => x.IsOwnership))
             {
-                // Foreign key columns are skipped here. For owned records their value is copied
-                // from the parent's parameter before each call, so it survives the loop.
+                // The key linking an owned record to its parent is skipped here. Its value is
+                // copied from the parent's parameter before each call, so it survives the loop.
                 var fieldValue = prop.PropertyInfo.GetValue(entity);
                 var converter = prop.GetValueConverter();
                 if (converter != null) fieldValue = converter.ConvertToProvider(fieldValue);
@@ -144,6 +145,9 @@ public static class DbContextBulkExtentions
                         .Value;
 
                 var browseEntity = owned.Type.GetValue(entity);
+                // An optional owned object that is not set has no row.
+                if (browseEntity is null)
+                    continue;
 
                 // Collections of owned records go through BulkInsert again. A single owned object
                 // is wrapped in a one-element list. The dynamic cast picks T from the runtime
@@ -154,6 +158,9 @@ public static class DbContextBulkExtentions
                     BulkInsertOne(context, (dynamic)browseEntity, owned.Command, owned.Type.Name, entityType);
             }
         }
+
+        foreach (var owned in ownedTypes)
+            owned.Command.Dispose();
     }
 
 
