@@ -111,6 +111,21 @@ public class UndoRedoTests(SettingServiceFixture service)
     }
 
     [Fact]
+    public async Task RedoToAnEventInTheMiddleOfTheRedoableListStopsThere()
+    {
+        var draftId = await DraftWithTwoEdits();
+        await SetWeight(draftId, 5);
+        await Walk("undo", draftId, 2);
+        Assert.Equal(new[] { 2, 3, 4, 5 }, await Sequences($"{Settings}/events/{draftId}/redoable"));
+
+        var redone = await Walk("redo", draftId, 4);
+
+        Assert.Equal((4, 4m), ((int)redone["sequence"], await Weight(draftId)));
+        Assert.Equal(new[] { 2, 3, 4 }, redone["events"].AsArray().Select(x => (int)x["sequence"]));
+        Assert.Equal(new[] { 5 }, await Sequences($"{Settings}/events/{draftId}/redoable"));
+    }
+
+    [Fact]
     public async Task UndoingAGroupingSwitchTurnsItTheOtherWay()
     {
         var draftId = (string)(await _client.ImportSample())["validationSettingDraft"]["id"];

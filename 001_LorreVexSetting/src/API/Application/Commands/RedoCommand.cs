@@ -18,8 +18,9 @@ namespace LorreVex.Setting.API.Application.Commands;
 
 
 /// <summary>
-/// Redo request: Sequence is the event the client last saw as applied; redo replays the step after
-/// it and goes up to the step just before the next non-draft event after that step.
+/// Redo request: Sequence is the event to redo; redo goes up to it and the draft events right after
+/// it, stopping before the next non-draft event. The draft's current sequence, already applied,
+/// redoes the step after it.
 /// </summary>
 public class RedoCommand
 {
@@ -79,7 +80,7 @@ public class RedoCommandHandler : ICommandHandler<RedoCommand, UndoRedoResult>
                 var currentSequence = _eventRepository.GetCurrentSequence(draft.Id);
 
                 // やり直し対象のシーケンスを算出する。
-                var redoneSequence = _eventRepository.GetNextSequence(draft.Id, request.Sequence) ?? request.Sequence;
+                var redoneSequence = request.Sequence == currentSequence ? _eventRepository.GetNextSequence(draft.Id, request.Sequence) ?? request.Sequence : request.Sequence;
                 var targetSequence = _context.Events
                     .Where(x => x.DraftId == draft.Id && x.Sequence > redoneSequence && x.Category != EventCategory.Draft.Id)
                     .OrderBy(x => x.Sequence)
