@@ -247,14 +247,14 @@ public class SnapshotQuery
         var revisionCondition = GetRevisionCondition(specifyRevision);
         // Left empty when no type is given, so the text falls away from both WHERE clauses.
         var typeCondition = specifyType ? "AND snapshot.[ElementType] = @typeKey" : "";
-        var resultColumns = specifyType ? "Property" : "ElementType, Property";
+        var partitionColumns = specifyType ? "Property" : "ElementType, Property";
 
         return $@"
                 SELECT ElementType, Property, Snapshot
                 FROM
                   (SELECT 
                     *, 
-                    row_number() OVER (PARTITION BY {resultColumns} ORDER BY Version DESC, Revision DESC) AS RN
+                    row_number() OVER (PARTITION BY {partitionColumns} ORDER BY Version DESC, Revision DESC) AS RN
                   FROM 
                     (SELECT 
                       version.[Version],

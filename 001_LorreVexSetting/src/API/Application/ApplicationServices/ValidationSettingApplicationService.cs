@@ -50,7 +50,7 @@ public class ValidationSettingApplicationService
         return result;
     }
 
-    public async Task<(Draft draft, bool fixed_)> FixDraft(Draft draft, CancellationToken cancellationToken)
+    public async Task<(Draft draft, bool isFixed)> FixDraft(Draft draft, CancellationToken cancellationToken)
     {
         // Returns the same draft with false when it cannot be fixed, leaving the master untouched.
         if (!draft.TryFix())

@@ -8,7 +8,7 @@ public class NewDraftCommandResult<T> : INewDrafts
 
     public IReadOnlyCollection<(Guid id, Draft draft)> Drafts { get; }
 
-    public NewDraftCommandResult(T commandResult, IEnumerable<(Guid DraftId, Draft draft)> drafts)
+    public NewDraftCommandResult(T commandResult, IEnumerable<(Guid id, Draft draft)> drafts)
     {
         CommandResult = commandResult;
         // The drafts are copied into a list once, so a lazy sequence passed in is enumerated only

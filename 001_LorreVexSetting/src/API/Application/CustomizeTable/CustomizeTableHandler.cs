@@ -79,14 +79,14 @@ public class CustomizeTableHandler
 
 
     /// <summary>
-    /// Exports by version numbers: firstModelTarget of each tuple picks the stored version (capped
-    /// at the current one) and secondModelTarget is passed to the note unchanged.
+    /// Exports by version numbers: the version of each tuple picks the stored version (capped at the
+    /// current one) and the revision is passed to the note unchanged.
     /// </summary>
     public async Task<byte[]> Export(
         ValidationConfiguration configuration,
-        (int? firstModelTarget, int? secondModelTarget)? validationSettingTarget = null,
-        (int? firstModelTarget, int? secondModelTarget)? extractionSettingTarget1 = null,
-        (int? firstModelTarget, int? secondModelTarget)? extractionSettingTarget2 = null)
+        (int? version, int? revision)? validationSettingTarget = null,
+        (int? version, int? revision)? extractionSettingTarget1 = null,
+        (int? version, int? revision)? extractionSettingTarget2 = null)
     {
         var note = new WritingNote();
 
@@ -109,9 +109,9 @@ public class CustomizeTableHandler
     /// </summary>
     public async Task<byte[]> Export(
         ValidationConfiguration configuration,
-        (Draft draft, int? modelTarget) validationSettingTarget,
-        (Draft draft, int? modelTarget) extractionSettingTarget1,
-        (Draft draft, int? modelTarget) extractionSettingTarget2)
+        (Draft draft, int? revision) validationSettingTarget,
+        (Draft draft, int? revision) extractionSettingTarget1,
+        (Draft draft, int? revision) extractionSettingTarget2)
     {
         var note = new WritingNote();
 
@@ -148,31 +148,31 @@ public class CustomizeTableHandler
     }
 
     private async Task NoteValidationSetting(
-        WritingNote note, ValidationConfiguration configuration, (int? firstModelTarget, int? secondModelTarget)? target)
+        WritingNote note, ValidationConfiguration configuration, (int? version, int? revision)? target)
     {
         var master = await _validationSettingMasterRepository
             .GetAsync(configuration.ValidationSettingId);
         // The exported version is capped at the master's current version; with no target (or a
-        // null first value) int.MaxValue makes the cap the current version. Example: current
+        // null version) int.MaxValue makes the cap the current version. Example: current
         // version 5 and target 3 picks version 3, target 9 picks version 5. First throws if no
         // stored version equals the capped number.
-        var targetVersion = Math.Min(master.Version, target?.firstModelTarget ?? int.MaxValue);
+        var targetVersion = Math.Min(master.Version, target?.version ?? int.MaxValue);
         var draft = await _draftRepository
             .GetAsync(master.Versions.First(x => x.Version == targetVersion).DraftId);
-        note.Note(master, draft, target?.secondModelTarget);
+        note.Note(master, draft, target?.revision);
     }
 
     private async Task NoteValidationSetting(WritingNote note, ValidationConfiguration configuration,
-        (Draft draft, int? modelTarget) target)
+        (Draft draft, int? revision) target)
     {
         var master = await _validationSettingMasterRepository
             .GetAsync(configuration.ValidationSettingId);
-        note.Note(master, target.draft, target.modelTarget);
+        note.Note(master, target.draft, target.revision);
     }
 
     private async Task NoteExtractionSetting(
         WritingNote note, ValidationConfiguration configuration,
-        (int? firstModelTarget, int? secondModelTarget)? target, ModelSide side)
+        (int? version, int? revision)? target, ModelSide side)
     {
 
         var settingId = side == ModelSide.First
@@ -182,20 +182,20 @@ public class CustomizeTableHandler
         // Same cap as for the validation setting: the requested version never exceeds the master's
         // current version, and a missing target selects the current version. First throws when
         // that version number is absent from the master's version list.
-        var targetVersion = Math.Min(master.Version, target?.firstModelTarget ?? int.MaxValue);
+        var targetVersion = Math.Min(master.Version, target?.version ?? int.MaxValue);
         var draft = await _draftRepository
             .GetAsync(master.Versions.First(x => x.Version == targetVersion).DraftId);
-        note.Note(side, master, draft, target?.secondModelTarget);
+        note.Note(side, master, draft, target?.revision);
     }
 
     private async Task NoteExtractionSetting(WritingNote note, ValidationConfiguration configuration,
-        (Draft draft, int? modelTarget) target, ModelSide side)
+        (Draft draft, int? revision) target, ModelSide side)
     {
         var settingId = side == ModelSide.First
             ? configuration.FirstModelExtractionSettingId
             : configuration.SecondModelExtractionSettingId;
         var master = await _extractionSettingMasterRepository.GetAsync(settingId);
-        note.Note(side, master, target.draft, target.modelTarget);
+        note.Note(side, master, target.draft, target.revision);
     }
 
     private byte[] WriteCsv(WritingNote note)

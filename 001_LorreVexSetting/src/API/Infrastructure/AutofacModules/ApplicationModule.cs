@@ -37,13 +37,13 @@ namespace LorreVex.Setting.API.Infrastructure.AutofacModules
     {
         public string QueriesConnectionString { get; }
 
-        public ApplicationModule(string qconstr)
+        public ApplicationModule(string queriesConnectionString)
         {
-            this.QueriesConnectionString = qconstr;
+            this.QueriesConnectionString = queriesConnectionString;
             // This sets a static value, so the last ApplicationModule constructed decides the
             // connection string for every DbConnectionWrapper user in the process, not just for
             // this container.
-            DbConnectionWrapper.ConnectionString = qconstr;
+            DbConnectionWrapper.ConnectionString = queriesConnectionString;
         }
 
         protected override void Load(ContainerBuilder builder)
