@@ -130,11 +130,10 @@ namespace LorreVex.Setting.Infrastructure
             {
                 // A JSON null makes reader.Value null and this line throws, so every category in
                 // the template must be a string.
-                var str = ((object)reader.Value).ToString();
+                var str = reader.Value.ToString();
                 // The string must equal a display name of LogicCategory exactly; the matching rule
                 // is whatever Enumeration.FromDisplayName applies.
-                var value = Enumeration.FromDisplayName<LogicCategory>(str);
-                return value;
+                return Enumeration.FromDisplayName<LogicCategory>(str);
             }
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
@@ -154,9 +153,8 @@ namespace LorreVex.Setting.Infrastructure
             {
                 // Used for both valueType and targetType fields, so both must carry ValueType
                 // display names.
-                var str = ((object)reader.Value).ToString();
-                var value = Enumeration.FromDisplayName<ValueType>(str);
-                return value;
+                var str = reader.Value.ToString();
+                return Enumeration.FromDisplayName<ValueType>(str);
             }
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
@@ -173,9 +171,8 @@ namespace LorreVex.Setting.Infrastructure
             }
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
-                var str = ((object)reader.Value).ToString();
-                var value = Enumeration.FromDisplayName<ParameterType>(str);
-                return value;
+                var str = reader.Value.ToString();
+                return Enumeration.FromDisplayName<ParameterType>(str);
             }
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
@@ -193,11 +190,10 @@ namespace LorreVex.Setting.Infrastructure
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
                 // A null value throws here, and an empty string throws on str[0] below.
-                var str = ((object)reader.Value).ToString();
+                var str = reader.Value.ToString();
                 // 先頭文字を大文字にして編集済みを「Edited」にする
                 str = char.ToUpper(str[0]) + str.Substring(1);
-                var value = Enumeration.FromDisplayName<GroupingLogicType>(str);
-                return value;
+                return Enumeration.FromDisplayName<GroupingLogicType>(str);
             }
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {

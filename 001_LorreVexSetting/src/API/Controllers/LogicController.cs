@@ -51,8 +51,7 @@ public class LogicController : ControllerBase
             return BadRequest($"Unknown category. Valid categories are any of the following {string.Join(", ", Enumeration.GetAll<LogicCategory>().Select(x => $"'{x.Name}'"))}.");
         }
 
-        var list = await _queries.GetLogics(category, null);
-        return Ok(list);
+        return Ok(await _queries.GetLogics(category, null));
     }
 
 
@@ -62,7 +61,6 @@ public class LogicController : ControllerBase
     public async Task<ActionResult<IEnumerable<Logic>>> GetSimpleGroupingLogics()
     {
         // An empty result is still returned as 200 with an empty list.
-        IEnumerable<Logic> list = await _queries.GetSimpleGroupingLogics(null);
-        return Ok(list);
+        return Ok(await _queries.GetSimpleGroupingLogics(null));
     }
 }

@@ -49,16 +49,11 @@ namespace LorreVex.Setting.Domain.ElementExtractionSettingAggregate
         /// </summary>
         public static async Task<ElementExtractionSetting> CreateNew(Draft draft, string typeKey, ILogicSettingData extractionLogicData, ILogicSettingData displayNameLogicData, DomainService.ConfigurationDomainService service)
         {
-            {
-                bool exsistElementExtractionSetting = await service.IsElementExtractionSettingExist(draft.Id, typeKey);
-                if (exsistElementExtractionSetting) { throw new SettingDomainException("Element extraction setting is already exists."); }
+            if (await service.IsElementExtractionSettingExist(draft.Id, typeKey)) { throw new SettingDomainException("Element extraction setting is already exists."); }
 
-                // Construction runs inside TryEdit, so a mismatched or fixed draft throws before
-                // anything is built, and the first edit moves the draft to OnEdit.
-                var element = draft.TryEdit(draft.Id, () => new ElementExtractionSetting(draft, typeKey, extractionLogicData, displayNameLogicData));
-
-                return element;
-            }
+            // Construction runs inside TryEdit, so a mismatched or fixed draft throws before
+            // anything is built, and the first edit moves the draft to OnEdit.
+            return draft.TryEdit(draft.Id, () => new ElementExtractionSetting(draft, typeKey, extractionLogicData, displayNameLogicData));
         }
 
         /// <summary>
@@ -66,9 +61,7 @@ namespace LorreVex.Setting.Domain.ElementExtractionSettingAggregate
         /// </summary>
         public static ElementExtractionSetting CreateNewOnImport(Draft draft, string typeKey, ILogicSettingData extractionLogicData, ILogicSettingData displayNameLogicData)
         {
-            var element = draft.TryEdit(draft.Id, () => new ElementExtractionSetting(draft, typeKey, extractionLogicData, displayNameLogicData));
-
-            return element;
+            return draft.TryEdit(draft.Id, () => new ElementExtractionSetting(draft, typeKey, extractionLogicData, displayNameLogicData));
         }
 
         public void Update(Draft draft, ILogicSettingData extractionLogicData, ILogicSettingData displayNameLogicData)
@@ -95,7 +88,7 @@ namespace LorreVex.Setting.Domain.ElementExtractionSettingAggregate
         /// </summary>
         public static ElementExtractionSetting FromSnapshot(Guid draftId, Snapshot snapshot)
         {
-            var item = new ElementExtractionSetting()
+            return new ElementExtractionSetting()
             {
                 DraftId = draftId,
                 TypeKey = snapshot.TypeKey,
@@ -103,8 +96,6 @@ namespace LorreVex.Setting.Domain.ElementExtractionSettingAggregate
                 _extractionLogicSetting = LogicSetting.FromSnapshot(draftId, snapshot.ExtractionLogic),
                 _displayNameLogicSetting = LogicSetting.FromSnapshot(draftId, snapshot.DisplayNameLogic),
             };
-
-            return item;
         }
 
         /// <summary>

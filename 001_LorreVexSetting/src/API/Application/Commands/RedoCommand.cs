@@ -72,7 +72,7 @@ public class RedoCommandHandler : ICommandHandler<RedoCommand, UndoRedoResult>
     {
         // Everything runs inside the application service's Edit callback, so the draft passed in
         // is the one that gets updated and returned.
-        var result = await _applicationService.Edit(
+        return await _applicationService.Edit(
             request.DraftId,
             async draft =>
             {
@@ -156,8 +156,6 @@ public class RedoCommandHandler : ICommandHandler<RedoCommand, UndoRedoResult>
             },
             cancellationToken
         );
-
-        return result;
     }
 
     /// <summary>

@@ -45,7 +45,7 @@ public class SaveCategoryComparisonFilterCommandHandler : ICommandHandler<SaveCa
 
     public async Task<CategoryComparisonFilter> Handle(SaveCategoryComparisonFilterCommand request, CancellationToken cancellationToken)
     {
-        var result = await _applicationService.Edit(
+        return await _applicationService.Edit(
             request.DraftId,
             async draft =>
             {
@@ -69,7 +69,5 @@ public class SaveCategoryComparisonFilterCommandHandler : ICommandHandler<SaveCa
             },
             cancellationToken
         );
-
-        return result;
     }
 }

@@ -87,7 +87,7 @@ public class SaveComparingSettingCommand
     {
         // Element type, property, logic and execution type are all resolved before the lookup, so
         // a bad key fails before anything is created or changed.
-        var result = await _applicationService.Edit(
+        return await _applicationService.Edit(
             request.DraftId,
             async draft =>
             {
@@ -120,8 +120,6 @@ public class SaveComparingSettingCommand
             },
             cancellationToken
         );
-
-        return result;
     }
 
     private async Task<ILogicSettingData> GetLogicSettingData(SaveComparingSettingCommand command)

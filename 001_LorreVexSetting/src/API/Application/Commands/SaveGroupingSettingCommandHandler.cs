@@ -37,7 +37,7 @@ public class SaveGroupingSettingCommandHandler : ICommandHandler<SaveGroupingSet
     {
         // All reads and writes run inside the application service's Edit call, which supplies the
         // draft; the lambda's return value becomes the handler's result.
-        var result = await _applicationService.Edit<GroupingSetting>(request.DraftId, async draft => 
+        return await _applicationService.Edit<GroupingSetting>(request.DraftId, async draft => 
         {
             var type = await _elementTypeRepository.GetByKeyAsync(request.TypeKey)
                 ?? throw new SettingDomainException("Unknown element type");
@@ -73,7 +73,5 @@ public class SaveGroupingSettingCommandHandler : ICommandHandler<SaveGroupingSet
             
             return groupingSetting;
         },cancellationToken);
-
-        return result;
     }
 }

@@ -59,7 +59,7 @@ public class SaveMappingSettingCommandHandler : ICommandHandler<SaveMappingSetti
 
     public async Task<MappingSetting> Handle(SaveMappingSettingCommand request, CancellationToken cancellationToken)
     {
-        var setting = await _applicationService.Edit<MappingSetting>(request.DraftId,
+        return await _applicationService.Edit<MappingSetting>(request.DraftId,
                     async draft =>
                     {
                         var type = await _elementTypeRepository.GetByKeyAsync(request.TypeKey)
@@ -88,8 +88,6 @@ public class SaveMappingSettingCommandHandler : ICommandHandler<SaveMappingSetti
                         
                         return mappingSetting;
                     },cancellationToken);
-
-        return setting;
     }
 
     private async Task<ILogicSettingData> GetLogicSettingData(SaveMappingSettingCommand command)

@@ -54,7 +54,7 @@ public class SaveValidationTypeSettingCommandHandler : ICommandHandler<SaveValid
             throw new SettingDomainException("TypeKey is required");
         }
         
-        var setting = await _applicationService.Edit<ElementTypeSetting>(request.DraftId, async draft =>
+        return await _applicationService.Edit<ElementTypeSetting>(request.DraftId, async draft =>
         {
             var type = await _elementTypeRepository.GetByKeyAsync(request.TypeKey);
 
@@ -85,7 +85,5 @@ public class SaveValidationTypeSettingCommandHandler : ICommandHandler<SaveValid
             
             return elementTypeSetting;
         },cancellationToken);
-
-        return setting;
     }
 }

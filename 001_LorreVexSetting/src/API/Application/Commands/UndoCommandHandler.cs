@@ -84,7 +84,7 @@ public class UndoCommandHandler
     {
         // The whole walk runs inside Edit, so every change below, including the saved draft, is
         // flushed by Edit's final SaveEntitiesAsync after this lambda returns.
-        var result = await _applicationService.Edit(
+        return await _applicationService.Edit(
             request.DraftId,
             async (draft) =>
             {
@@ -171,7 +171,6 @@ public class UndoCommandHandler
                     events);
             },
             cancellationToken);
-        return result;
     }
 
     /// <summary>

@@ -99,8 +99,7 @@ public class CustomizeTableHandler
         await NoteExtractionSetting(note, configuration, extractionSettingTarget2, ModelSide.Second);
         await NoteValidationSetting(note, configuration, validationSettingTarget);
 
-        var content = await ExportImpl(note);
-        return content;
+        return await ExportImpl(note);
     }
 
     /// <summary>
@@ -124,8 +123,7 @@ public class CustomizeTableHandler
         await NoteExtractionSetting(note, configuration, extractionSettingTarget2, ModelSide.Second);
         await NoteValidationSetting(note, configuration, validationSettingTarget);
 
-        var content = await ExportImpl(note);
-        return content;
+        return await ExportImpl(note);
     }
 
     /// <summary>
@@ -200,8 +198,6 @@ public class CustomizeTableHandler
 
     private byte[] WriteCsv(WritingNote note)
     {
-        byte[]? content = null;
-
         using var memoryStream = new MemoryStream();
         using var streamWriter = new StreamWriter(memoryStream);
         using var csv = new CsvWriter(streamWriter, new CsvConfiguration(CultureInfo.InvariantCulture)
@@ -239,8 +235,7 @@ public class CustomizeTableHandler
         // The writer buffers, so it must be flushed before copying the stream, otherwise the tail
         // of the CSV would be missing from the returned bytes.
         streamWriter.Flush();
-        content = memoryStream.ToArray();
-        return content;
+        return memoryStream.ToArray();
     }
 
     public async Task<ValidationConfiguration> Import(Stream stream, string? name, string? comment)
@@ -380,7 +375,7 @@ public class CustomizeTableHandler
                 // including empty, leaves Supported empty.
                 if (record.ExecutionType == ExecutionType.Compare.Name || record.ExecutionType == ExecutionType.Reference.Name)
                 {
-                    record.Supported = "yes";
+                    record.Supported = CustomizeTableRecord.Yes;
                 }
                 else
                 {

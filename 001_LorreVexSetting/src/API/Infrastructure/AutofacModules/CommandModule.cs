@@ -32,7 +32,7 @@ namespace LorreVex.Setting.API.Infrastructure.AutofacModules
 
             // Behaviors
             builder.RegisterType<LoggingBehavior>().As<ICommandBehavior>().InstancePerLifetimeScope();
-            if (_isStandalone == true)
+            if (_isStandalone)
             {
                 builder.RegisterType<StandaloneAppBehavior>().As<ICommandBehavior>().InstancePerLifetimeScope();
             }
