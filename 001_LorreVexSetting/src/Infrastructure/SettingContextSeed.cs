@@ -131,8 +131,8 @@ namespace LorreVex.Setting.Infrastructure
                 // A JSON null makes reader.Value null and this line throws, so every category in
                 // the template must be a string.
                 var str = reader.Value.ToString();
-                // The string must equal a display name of LogicCategory exactly; the matching rule
-                // is whatever Enumeration.FromDisplayName applies.
+                // The string must equal a display name of LogicCategory exactly (case-sensitive);
+                // Enumeration.FromDisplayName throws InvalidOperationException for any other.
                 return Enumeration.FromDisplayName<LogicCategory>(str);
             }
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

@@ -23,8 +23,6 @@ public class LogicController : ControllerBase
 
     public LogicController(ICommandDispatcher commandDispatcher, ILogicQueries queries, ILogger<LogicController> logger)
     {
-        // Each dependency is checked at construction, so a missing registration fails when the
-        // controller is built rather than on the first request.
         _commandDispatcher = commandDispatcher ?? throw new ArgumentNullException(nameof(commandDispatcher));
         _queries = queries ?? throw new ArgumentNullException(nameof(queries));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));

@@ -38,8 +38,8 @@ namespace LorreVex.Setting.Domain.DraftAggregate
             State       = DraftState.DraftInitialState;
 
             AddDomainEvent(new DraftCreated(this));
-            // The DraftCreated event may advance EventSequence, so it is read after that event is
-            // added.
+            // Building DraftCreated's header takes the next event sequence, so CurrentSequence is read
+            // after that event is added.
             CurrentSequence = EventSequence;
         }
 

@@ -83,8 +83,7 @@ namespace LorreVex.Setting.Domain.ElementExtractionSettingAggregate
         }
 
         /// <summary>
-        /// Rebuilds without raising any domain event; the snapshot's draft is replaced by the given
-        /// draftId.
+        /// Rebuilds without raising any domain event, bound to the given draft.
         /// </summary>
         public static ElementExtractionSetting FromSnapshot(Guid draftId, Snapshot snapshot)
         {

@@ -248,8 +248,7 @@ public class RedoCommandHandler : ICommandHandler<RedoCommand, UndoRedoResult>
 
         // 対象のグループ化設定に対し、イベントタイプもしくはデータのスナップショットで状態を戻す。
         var eventType = GroupingSettingDomainEventType.FromValue<GroupingSettingDomainEventType>(eventEntity.Type);
-        // Enable and disable events may carry no data, so the snapshot is read only when Data is
-        // not null or empty.
+        // Grouping events store the whole setting as Data; an empty Data is read as no snapshot.
         var snapshot = string.IsNullOrEmpty(eventEntity.Data) ? null : GroupingSetting.Snapshot.Deserialize(eventEntity.Data);
         // The event type wins over the snapshot; when neither says enabled or disabled the setting
         // is left unchanged but the step is still recorded.
@@ -273,8 +272,8 @@ public class RedoCommandHandler : ICommandHandler<RedoCommand, UndoRedoResult>
 
         // 対象の比較設定に対し、イベントタイプもしくはデータのスナップショットで状態を戻す。
         var eventType = ComparingSettingDomainEventType.FromValue<ComparingSettingDomainEventType>(eventEntity.Type);
-        // Enable and disable events restore only the flag; any other type is expected to carry an
-        // execution type and logic snapshot.
+        // Enabled and Disabled events restore only the flag; Created and Updated events carry the whole
+        // setting, whose execution type and logic are restored.
         if (eventType == ComparingSettingDomainEventType.Enabled)
         {
             setting.UndoRedo(true);

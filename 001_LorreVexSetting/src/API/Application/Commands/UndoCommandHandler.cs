@@ -82,8 +82,8 @@ public class UndoCommandHandler
     /// <inheritdoc/>
     public async Task<UndoRedoResult> Handle(UndoCommand request, CancellationToken cancellationToken)
     {
-        // The whole walk runs inside Edit, so every change below, including the saved draft, is
-        // flushed by Edit's final SaveEntitiesAsync after this lambda returns.
+        // The whole walk runs inside Edit: each reversed step is saved by its Undo method as it goes,
+        // and the draft's new current sequence is saved by Edit after this lambda returns.
         return await _applicationService.Edit(
             request.DraftId,
             async (draft) =>

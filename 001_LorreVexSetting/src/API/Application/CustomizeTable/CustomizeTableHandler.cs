@@ -214,8 +214,8 @@ public class CustomizeTableHandler
             csv.WriteRecord(record);
             csv.NextRecord();
 
-            // Indexing by record.ElementType assumes every element type record is keyed in the
-            // note by its own ElementType value; a missing key throws KeyNotFoundException.
+            // WritingNote.Note keys each entry by its record's ElementType, so this finds the row's own
+            // property entries.
             foreach (var property in note.ElementType[record.ElementType].Property.Values.OrderBy(x => x.Index)
                          .Select(x => x.Record))
             {
