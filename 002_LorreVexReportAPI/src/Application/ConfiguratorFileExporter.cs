@@ -54,13 +54,13 @@ public class ConfiguratorFileExporter
         ConfiguratorFile configuratorFile = await _configuratorFileRepository.GetAsync(previewMaster.InitialDataId);
 
         var initialExport = await _previewDataHandler.Export(configuratorFile);
-        var previwewData = initialExport.PreviewData;
+        var previewData = initialExport.PreviewData;
         var groupingResultData = initialExport.GroupingResultData;
 
         // FileMode.Create overwrites any file already at the path.
         using (var streamOutput = new FileStream(configuratorFilePath, FileMode.Create))
         {
-            await JsonSerializer.SerializeAsync(streamOutput, previwewData, StandardResolver.ExcludeNullCamelCase);
+            await JsonSerializer.SerializeAsync(streamOutput, previewData, StandardResolver.ExcludeNullCamelCase);
         }
 
         // The grouping result is written only when a path is given; the preview data is always
@@ -78,13 +78,13 @@ public class ConfiguratorFileExporter
     {
         ConfiguratorFile configuratorFile = await _configuratorFileRepository.GetAsync(configuratorFileId);
 
-        var initialExport = await _previewDataHandler.Export(configuratorFile);
-        var previwewData = initialExport.PreviewData;
-        var groupingResultData = initialExport.GroupingResultData;
+        var exported = await _previewDataHandler.Export(configuratorFile);
+        var previewData = exported.PreviewData;
+        var groupingResultData = exported.GroupingResultData;
 
         using (var streamOutput = new FileStream(configuratorFilePath, FileMode.Create))
         {
-            await JsonSerializer.SerializeAsync(streamOutput, previwewData, StandardResolver.ExcludeNullCamelCase);
+            await JsonSerializer.SerializeAsync(streamOutput, previewData, StandardResolver.ExcludeNullCamelCase);
         }
 
         if (groupingResultFilePath != null)
@@ -99,9 +99,9 @@ public class ConfiguratorFileExporter
     public async Task<byte[]> ExportConfiguratorFileToByte(Guid configuratorFileId)
     {
         ConfiguratorFile configuratorFile = await _configuratorFileRepository.GetAsync(configuratorFileId);
-        var initialExport = await _previewDataHandler.Export(configuratorFile);
-        var previewData = initialExport.PreviewData;
-        var groupingResultData = initialExport.GroupingResultData;
+        var exported = await _previewDataHandler.Export(configuratorFile);
+        var previewData = exported.PreviewData;
+        var groupingResultData = exported.GroupingResultData;
 
         // Only the preview data is returned; the grouping result is built by the export but not
         // used. A file that could not be exported (an unknown id) gives null.
@@ -111,9 +111,9 @@ public class ConfiguratorFileExporter
     public async Task<byte[]> ExportGroupingResultFileToByte(Guid configuratorFileId)
     {
         ConfiguratorFile configuratorFile = await _configuratorFileRepository.GetAsync(configuratorFileId);
-        var initialExport = await _previewDataHandler.Export(configuratorFile);
-        var previewData = initialExport.PreviewData;
-        var groupingResultData = initialExport.GroupingResultData;
+        var exported = await _previewDataHandler.Export(configuratorFile);
+        var previewData = exported.PreviewData;
+        var groupingResultData = exported.GroupingResultData;
 
         // Only the grouping result is returned; the preview data is built by the export but not
         // used. A file that could not be exported (an unknown id) gives null.

@@ -78,7 +78,7 @@ public class ImportCache(VersionChecker _versionChecker)
         }
     }
 
-    public Component? GetCompnent(string enfId, ModelSide side)
+    public Component? GetComponent(string enfId, ModelSide side)
     {
         var components = side == ModelSide.First ? _firstComponents : _secondComponents;
         return components.TryGetValue(enfId, out var component) ? component : null;

@@ -52,22 +52,22 @@ public class MappingScoreHandler
     )
     {
         // ドラフトID取得
-        System.Data.Common.DbConnection? revision1Text = null;
-        DTO.DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, revision1Text);
+        System.Data.Common.DbConnection? currentDbConnection = null;
+        DTO.DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, currentDbConnection);
 
         // Enough to get only the element type of the first element because the second element is the same type
-        string elementType = await _queries.GetElementType(firstElementId, revision1Text);
+        string elementType = await _queries.GetElementType(firstElementId, currentDbConnection);
 
         IEnumerable<ComponentSummary>? componentSummaries;
-        Dictionary<string, Property> firstProperties = (await _queries.GetProperties(firstElementId, revision1Text)).ToDictionary(x => x.PropertyKey, x => x);
-        Dictionary<string, Property> secondProperties = (await _queries.GetProperties(secondElementId, revision1Text)).ToDictionary(x => x.PropertyKey, x => x);
+        Dictionary<string, Property> firstProperties = (await _queries.GetProperties(firstElementId, currentDbConnection)).ToDictionary(x => x.PropertyKey, x => x);
+        Dictionary<string, Property> secondProperties = (await _queries.GetProperties(secondElementId, currentDbConnection)).ToDictionary(x => x.PropertyKey, x => x);
         // Mapping settings are looked up by element type; duplicate property keys in any of these
         // lists make ToDictionary throw.
         Dictionary<string, LogicSnippet> mappingSettingLogicSnippets = (await _settingServiceQueries.GetMappingSettingLogicSnippets(settingServiceUrl, draft.DraftId, draftRevision, elementType)).ToDictionary(x => x.PropertyKey, x => x);
 
         // Component summaries are passed so the tool can use the component pairing through the
         // element map file.
-        componentSummaries = await _queries.GetComponentSummaries(configuratorFileId, revision1Text);
+        componentSummaries = await _queries.GetComponentSummaries(configuratorFileId, currentDbConnection);
 
         return await CalculateMappingScores(firstProperties, secondProperties, mappingSettingLogicSnippets, workFolder, asfalisModuleFolder, componentSummaries);
     }
@@ -86,12 +86,12 @@ public class MappingScoreHandler
     )
     {
         // ドラフトID取得
-        System.Data.Common.DbConnection? revision1Text = null;
-        DTO.DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, revision1Text);
+        System.Data.Common.DbConnection? currentDbConnection = null;
+        DTO.DraftRevision draft = await _queries.GetValidationDraftRevision(configuratorFileId, currentDbConnection);
 
-        Dictionary<string, Property> firstProperties = (await _queries.GetComponentMappingProperties(firstComponentId, revision1Text)).ToDictionary(
+        Dictionary<string, Property> firstProperties = (await _queries.GetComponentMappingProperties(firstComponentId, currentDbConnection)).ToDictionary(
             x => x.PropertyKey, x => x);
-        Dictionary<string, Property> secondProperties = (await _queries.GetComponentMappingProperties(secondComponentId, revision1Text)).ToDictionary(
+        Dictionary<string, Property> secondProperties = (await _queries.GetComponentMappingProperties(secondComponentId, currentDbConnection)).ToDictionary(
             x => x.PropertyKey, x => x);
 
         Dictionary<string, LogicSnippet> mappingSettingLogicSnippets = (

@@ -171,9 +171,9 @@ namespace LorreVex.Report.API.Application
                 var componentPairs = new List<LorreVex.Report.Domain.Mapping.ComponentPairAggregate.ComponentPair>();
                 previewData.ComponentPairs.ForEach(x =>
                 {
-                    var componentResult = CreateComponentPair(x, configuratorFile, cache);
+                    var componentPair = CreateComponentPair(x, configuratorFile, cache);
                     
-                    componentPairs.Add(componentResult);
+                    componentPairs.Add(componentPair);
                     componentPairFirstEnfids.Add(x.FirstComponentEnfid);
                     componentPairSecondEnfids.Add(x.SecondComponentEnfid);
                     
@@ -182,7 +182,7 @@ namespace LorreVex.Report.API.Application
                     // across an import/export round trip. A ResultId that is not a valid Guid
                     // string throws, and the import fails. If the same new id were added twice,
                     // Dictionary.Add would throw.
-                    SetIntegratedResultId(componentPairToResultId, componentResult.Id, x.ResultId);
+                    SetIntegratedResultId(componentPairToResultId, componentPair.Id, x.ResultId);
                 });
 
                 var elementPairFirstEnfids = new HashSet<string>();
@@ -928,7 +928,7 @@ namespace LorreVex.Report.API.Application
             
             // The owner component is resolved by enfid within the same model side. Elements from
             // the two models may therefore share enfids.
-            Element element = new Element(cache.GetCompnent(data.OwnerComponent, modelSide), data.Type, data.Name, data.Enfid, data.Cadid,
+            Element element = new Element(cache.GetComponent(data.OwnerComponent, modelSide), data.Type, data.Name, data.Enfid, data.Cadid,
                 Domain.Type.BoundingBox.Parse(data.BoundingBox), Domain.Type.ReferencePlane.Parse(data.ReferencePlane), properties);
 
             cache.Cache(element, modelSide);
@@ -964,7 +964,7 @@ namespace LorreVex.Report.API.Application
             var element = data.OriginalInstanceEnfid != null ? cache.GetElement(data.OriginalInstanceEnfid, modelSide) : null;
             var properties = data.Properties.Select(x => new InstanceProperty(x.Key, x.ValueType, x.Value, x.DisplayValue));
 
-            Instance newInstance = new Instance(cache.GetCompnent(data.OriginalComponentEnfid, modelSide), 
+            Instance newInstance = new Instance(cache.GetComponent(data.OriginalComponentEnfid, modelSide), 
                 element,
                 parentInstance,
                 data.AliasIndex, data.Enfid, 
@@ -994,7 +994,7 @@ namespace LorreVex.Report.API.Application
         }
         
         /// <summary>
-        /// PullComponent is used for the pair sides, whereas elements and grouping use GetCompnent.
+        /// PullComponent is used for the pair sides, whereas elements and grouping use GetComponent.
         /// The difference lies in ImportCache. The pair is cached under its ResultId and both
         /// enfids, so that element pairs and results can find their owner later.
         /// </summary>
@@ -1220,8 +1220,8 @@ namespace LorreVex.Report.API.Application
             {
                 candidatePairs = data.CandidatePairs
                     .Select(x => new GroupingResultCandidatePair(
-                        cache.GetCompnent(x.FirstEnfid, ImportCache.ModelSide.First).Id,
-                        cache.GetCompnent(x.SecondEnfid, ImportCache.ModelSide.Second).Id));
+                        cache.GetComponent(x.FirstEnfid, ImportCache.ModelSide.First).Id,
+                        cache.GetComponent(x.SecondEnfid, ImportCache.ModelSide.Second).Id));
             }
             else
             {

@@ -67,10 +67,10 @@ public class BatchController : IDisposable
             }
 
             // 1. 取込処理
-            var configuratorFile = await ImportConfiguratorFileAsync(configuratorFilePath);
+            var previewMaster = await ImportConfiguratorFileAsync(configuratorFilePath);
             // The id of the freshly imported record drives every query below, so the caches only
             // ever reflect this one input file.
-            var configuratorFileId = configuratorFile.InitialDataId;
+            var configuratorFileId = previewMaster.InitialDataId;
             BatchFuncs.WriteLog($"ConfiguratorFileId: {configuratorFileId}", false);
 
             // 2. プレビュー表示用JSON生成（QueryHandler呼び出しとキャッシュファイル生成の順で実施）
@@ -145,10 +145,10 @@ public class BatchController : IDisposable
             BatchFuncs.WriteLog($"- ImportAndExportAsync start (input: {configuratorFilePath}, output: {outputValidatorResultFilePath}, grouping_result: {outputGroupingResultFilePath})", true);
 
             // 1. 取込処理
-            var configuratorFile = await ImportConfiguratorFileAsync(configuratorFilePath);
+            var previewMaster = await ImportConfiguratorFileAsync(configuratorFilePath);
             // Unlike CreatePresenterCacheAsync, no argument validation runs here, so a missing
             // input file surfaces as an exception and exit code 2.
-            var configuratorFileId = configuratorFile.InitialDataId;
+            var configuratorFileId = previewMaster.InitialDataId;
             BatchFuncs.WriteLog($"ConfiguratorFileId: {configuratorFileId}", false);
 
             // 2. 帳票機能向けにエクスポートする
@@ -181,7 +181,7 @@ public class BatchController : IDisposable
 
         // The stream from OpenReadSharedMode goes straight into the command; this method never
         // disposes it.
-        var configuratorFile = await _commandDispatcher.Send<ImportConfiguratorFileCommand, Domain.PreviewMasterAggregate.PreviewMaster>(
+        var previewMaster = await _commandDispatcher.Send<ImportConfiguratorFileCommand, Domain.PreviewMasterAggregate.PreviewMaster>(
             new ImportConfiguratorFileCommand()
             {
                 Name = name,
@@ -195,7 +195,7 @@ public class BatchController : IDisposable
         // logs it and returns 2.
         BatchFuncs.WriteLog("-- ImportConfiguratorFile end", true);
 
-        return configuratorFile;
+        return previewMaster;
     }
 
     /// <summary>

@@ -243,14 +243,14 @@ public class ReportController : Controller
 
                             if (groupingResultFile != null)
                             {
-                                using (var indexJsonData = groupingResultFile.Open())
+                                using (var groupingResultStream = groupingResultFile.Open())
                                 {
                                     previewMaster = await _commandDispatcher.Send<ImportConfiguratorFileCommand, PreviewMaster>(new ImportConfiguratorFileCommand
                                     {
                                         Name = name,
                                         Comment = comment,
                                         ValidatorResultFileData = stream,
-                                        GroupingResultFileData = indexJsonData,
+                                        GroupingResultFileData = groupingResultStream,
                                         RegardUsingEnfAsCantCompare = true
                                     });
                                 }
@@ -565,12 +565,12 @@ public class ReportController : Controller
     {
         try
         {
-            var elements = (await _queries.GetGeomDiffResults(configuratorFileId, firstComponentId, secondComponentId, geomDiffType)) ?? null;
-            if (elements is null)
+            var geomDiffResults = (await _queries.GetGeomDiffResults(configuratorFileId, firstComponentId, secondComponentId, geomDiffType)) ?? null;
+            if (geomDiffResults is null)
             {
                 return NotFound();
             }
-            return Ok(elements);
+            return Ok(geomDiffResults);
         }
         catch (Exception ex)
         {
@@ -758,12 +758,12 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetElements([FromRoute] Guid componentId)
     {
-        var components = await _queries.GetElements(componentId) ?? null;
-        if (components is null)
+        var elements = await _queries.GetElements(componentId) ?? null;
+        if (elements is null)
         {
             return NotFound();
         }
-        return Ok(components);
+        return Ok(elements);
     }
 
     [Route("properties/{elementId}")]

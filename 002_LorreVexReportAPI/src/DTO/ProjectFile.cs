@@ -71,9 +71,9 @@ public class ProjectFileMetadata
     /// </summary>
     public static bool IsValidFileVersion(string version)
     {
-        var v0 = new Version(version);
-        var v1 = new Version(GetSchemaVersion());
-        if (v1.Major < v0.Major || (v1.Major == v0.Major && v1.Minor < v0.Minor)) {
+        var fileVersion = new Version(version);
+        var schemaVersion = new Version(GetSchemaVersion());
+        if (schemaVersion.Major < fileVersion.Major || (schemaVersion.Major == fileVersion.Major && schemaVersion.Minor < fileVersion.Minor)) {
             return false;
         } else {
             return true;

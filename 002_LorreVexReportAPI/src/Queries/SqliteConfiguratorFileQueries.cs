@@ -99,11 +99,11 @@ namespace LorreVex.Report.API.Queries
                         configuratorFileId = configuratorFileId.ToString().ToUpper()
                     });
 
-                var typeSummaries = new List<CategorySummary>();
+                var categorySummaries = new List<CategorySummary>();
 
                 foreach (var item in result)
                 {
-                    typeSummaries.Add(new CategorySummary
+                    categorySummaries.Add(new CategorySummary
                     {
                         ElementType = item.ElementType,
                         Category = item.Category,
@@ -114,7 +114,7 @@ namespace LorreVex.Report.API.Queries
                 }
 
                 // An unknown id gives an empty list, not null.
-                return typeSummaries;
+                return categorySummaries;
             }
         }
     }

@@ -36,9 +36,9 @@ namespace LorreVex.Report.API.Infrastructure.AutofacModules
         /// The string is only handed to the query class; repositories get their data through the
         /// DbContext registered elsewhere.
         /// </summary>
-        public ApplicationModule(string qconstr)
+        public ApplicationModule(string queriesConnectionString)
         {
-            QueriesConnectionString = qconstr;
+            QueriesConnectionString = queriesConnectionString;
         }
 
         protected override void Load(ContainerBuilder builder)

@@ -13,9 +13,9 @@ public static class DbContextBulkExtentions
 {
     private struct OwnedTypeCommand
     {
-        public OwnedTypeCommand(System.Reflection.PropertyInfo type, DbCommand command, IProperty foreignKey)
+        public OwnedTypeCommand(System.Reflection.PropertyInfo property, DbCommand command, IProperty foreignKey)
         {
-            Type = type;
+            Property = property;
             Command = command;
             ForeignKey = foreignKey;
         }
@@ -25,7 +25,7 @@ public static class DbContextBulkExtentions
 
         public DbCommand Command { get; }
 
-        public System.Reflection.PropertyInfo Type { get; }
+        public System.Reflection.PropertyInfo Property { get; }
     }
 
     /** <summary>
@@ -39,7 +39,7 @@ public static class DbContextBulkExtentions
          <param name="entityType">Typ przechowywanych encji.</param>
          <returns>Wygenerowane polecenie INSERT</returns>
          */
-    private static DbCommand createDbCommandParameter(DbConnection connection, IEntityType entityType)
+    private static DbCommand CreateInsertCommand(DbConnection connection, IEntityType entityType)
     {
         var tableName = entityType.GetTableName();
         // Computed columns are left out because the database fills them.
@@ -94,23 +94,23 @@ public static class DbContextBulkExtentions
 
 
         var ownedTypes = new List<OwnedTypeCommand>();
-        var ownedEntities = entityType.GetNavigations().Where(a => a.TargetEntityType.IsOwned());
+        var ownedNavigations = entityType.GetNavigations().Where(a => a.TargetEntityType.IsOwned());
         //Dla wszystkich encji zagnieżdżonych tworzone są polecenia do zapytań SQL
-        foreach (var owned in ownedEntities)
+        foreach (var owned in ownedNavigations)
         {
             // The CLR property must have the same name as the navigation; First throws if it does
             // not.
-            var ownedType = typeof(T).GetProperties().First(x => x.Name == owned.Name);
-            var cmd = createDbCommandParameter(connection, owned.TargetEntityType);
+            var ownedProperty = typeof(T).GetProperties().First(x => x.Name == owned.Name);
+            var cmd = CreateInsertCommand(connection, owned.TargetEntityType);
             // The first foreign key property of the owned type is taken as the link to the parent.
             var foreignKey = owned.TargetEntityType.GetProperties().First(x => x.IsForeignKey());
-            ownedTypes.Add(new OwnedTypeCommand(ownedType, cmd, foreignKey));
+            ownedTypes.Add(new OwnedTypeCommand(ownedProperty, cmd, foreignKey));
         }
 
         // A command passed in by the caller is reused with its parameters left in place. Only
         // values are overwritten for each entity. It stays the caller's to dispose; only a
         // command made here is disposed here.
-        using var ownCmd = dbCommand is null ? createDbCommandParameter(connection, entityType) : null;
+        using var ownCmd = dbCommand is null ? CreateInsertCommand(connection, entityType) : null;
         var dbCmd = dbCommand ?? ownCmd;
 
         //Dla wszystkich parametrów są mapowane ich wartości
@@ -144,18 +144,18 @@ public static class DbContextBulkExtentions
                     dbCmd.Parameters["@" + principalName]
                         .Value;
 
-                var browseEntity = owned.Type.GetValue(entity);
+                var ownedValue = owned.Property.GetValue(entity);
                 // An optional owned object that is not set has no row.
-                if (browseEntity is null)
+                if (ownedValue is null)
                     continue;
 
                 // Collections of owned records go through BulkInsert again. A single owned object
                 // is wrapped in a one-element list. The dynamic cast picks T from the runtime
                 // type.
-                if (browseEntity is IEnumerable<object>)
-                    BulkInsert(context, (dynamic)browseEntity, owned.Command, owned.Type.Name, entityType);
+                if (ownedValue is IEnumerable<object>)
+                    BulkInsert(context, (dynamic)ownedValue, owned.Command, owned.Property.Name, entityType);
                 else
-                    BulkInsertOne(context, (dynamic)browseEntity, owned.Command, owned.Type.Name, entityType);
+                    BulkInsertOne(context, (dynamic)ownedValue, owned.Command, owned.Property.Name, entityType);
             }
         }
 
