@@ -110,8 +110,7 @@ public class CadValidatorExecutor
         process.StartInfo.ArgumentList.Add($"-g{outputGroupingResultFile}");
         process.StartInfo.ArgumentList.Add($"-c{outputPrmPath}");
         process.StartInfo.ArgumentList.Add($"-l{logPath}");
-        var result = executeProcessAndOutputLog(process, workFolder, "UpdatePreview", cancellationToken);
-        return result;
+        return executeProcessAndOutputLog(process, workFolder, "UpdatePreview", cancellationToken);
     }
 
     #endregion
@@ -194,8 +193,7 @@ public class CadValidatorExecutor
         process.StartInfo.ArgumentList.Add($"-o{pairElementsScoresPath}");
         process.StartInfo.ArgumentList.Add($"-c{outputPrmPath}");
         process.StartInfo.ArgumentList.Add($"-l{logPath}");
-        var result = executeProcessAndOutputLog(process, workFolder, "CalculateScoresForPairElements", cancellationToken);
-        return result;
+        return executeProcessAndOutputLog(process, workFolder, "CalculateScoresForPairElements", cancellationToken);
     }
 
     #endregion
@@ -220,11 +218,10 @@ public class CadValidatorExecutor
         processStartInfo.RedirectStandardError = true;
         process.ErrorDataReceived += (sender, e) => { if (e.Data != null) stdErr += e.Data + Environment.NewLine; };
 
-        var task = taskNameForLog;
         // The command line is built for logging only; the process gets its arguments from
         // ArgumentList.
         var cmd = processStartInfo.FileName + " \"" + string.Join("\" \"", processStartInfo.ArgumentList) + "\"";
-        _logger.LogInformation("{task} -- Start ({cmd})", task, cmd);
+        _logger.LogInformation("{task} -- Start ({cmd})", taskNameForLog, cmd);
         Stopwatch stopwatch = new Stopwatch();
         stopwatch.Start();
 
@@ -242,7 +239,7 @@ public class CadValidatorExecutor
         stopwatch.Stop();
         var exitCode = process.ExitCode;
         // Elapsed time is logged in seconds, for example 2500 ms gives 2.5.
-        _logger.LogInformation("{task} -- End ({cmd}), rc={exitCode}, elapsed_time=({seconds})", task, cmd, exitCode, stopwatch.ElapsedMilliseconds / 1000.0);
+        _logger.LogInformation("{task} -- End ({cmd}), rc={exitCode}, elapsed_time=({seconds})", taskNameForLog, cmd, exitCode, stopwatch.ElapsedMilliseconds / 1000.0);
 
         File.WriteAllText(Path.Combine(workFolder, "stdout.log"), stdOut);
         File.WriteAllText(Path.Combine(workFolder, "stderr.log"), stdErr);

@@ -1143,15 +1143,13 @@ namespace LorreVex.Report.API.Application
 
         private GeomDiffResult CreateGeomDiffResult(PreviewData.GeomDiffResult data, ConfiguratorFile configuratorFile, ImportCache cache)
         {
-            var geomDiffResult = new GeomDiffResult(configuratorFile, 
+            return new GeomDiffResult(configuratorFile, 
                 cache.GetComponentPair(data.OwnerComponentPairResultId, data.ComponentPairFirstEnfid),
                 data.GeomDiffType, 
                 data.GeomDiffId,
                 CreateGeomDiffResultProperty(data.FirstProperty),
                 CreateGeomDiffResultProperty(data.SecondProperty),
                 CreateGeomDiffResultCommonProperty(data.CommonProperty));
-
-            return geomDiffResult;
         }
 
         private GeomDiffResultProperty CreateGeomDiffResultProperty(PreviewData.GeomDiffResultProperty data)
@@ -1159,7 +1157,7 @@ namespace LorreVex.Report.API.Application
             if(data == null)
                 return null;
 
-            var geomDiffResultProperty = new GeomDiffResultProperty(
+            return new GeomDiffResultProperty(
                 data.Feature, 
                 data.MinDist, 
                 data.MaxDist, 
@@ -1171,8 +1169,6 @@ namespace LorreVex.Report.API.Application
                 data.DistancesToRelatedEnfId,
                 data.FeatureNames,
                 data.RelevantVolumeEnfIds);
-
-            return geomDiffResultProperty;
         }
         
         private GeomDiffResultCommonProperty CreateGeomDiffResultCommonProperty(PreviewData.GeomDiffResultCommonProperty data)
@@ -1180,13 +1176,12 @@ namespace LorreVex.Report.API.Application
             if(data == null)
                 return null;
             
-            var geomDiffResultCommonProperty = new GeomDiffResultCommonProperty(data.PolygonInfo);
-            return geomDiffResultCommonProperty;
+            return new GeomDiffResultCommonProperty(data.PolygonInfo);
         }
         
         private BrepAttrResult CreateBrepAttrResult(PreviewData.BrepAttrResult data, ConfiguratorFile configuratorFile, ImportCache cache)
         {
-            var brepAttrResult = new BrepAttrResult(configuratorFile, 
+            return new BrepAttrResult(configuratorFile, 
                 cache.GetComponentPair(data.OwnerComponentPairResultId, data.ComponentPairFirstEnfid), 
                 data.BrepAttrType,
                 data.PropertyKey,
@@ -1194,8 +1189,6 @@ namespace LorreVex.Report.API.Application
                 Enumeration.FromDisplayName<Domain.Type.Result>(data.Result),
                 CreateBrepAttrResultProperty(data.FirstProperty),
                 CreateBrepAttrResultProperty(data.SecondProperty));
-
-            return brepAttrResult;
         }
 
         private BrepAttrResultProperty CreateBrepAttrResultProperty(PreviewData.BrepAttrResultProperty data)
@@ -1203,12 +1196,10 @@ namespace LorreVex.Report.API.Application
             if(data == null)
                 return null;
             
-            var brepAttrResult = new BrepAttrResultProperty(data.Values, 
+            return new BrepAttrResultProperty(data.Values, 
                 Domain.Type.BoundingBox.ParseFromList(data.BoundingBox), 
                 data.RelatedEnfIds, 
                 data.RelatedCadIds);
-
-            return brepAttrResult;
         }
         
         private GroupingResult CreateGroupingResult(PreviewData.GroupingResult data, ConfiguratorFile configuratorFile, ImportCache cache)
@@ -1231,27 +1222,22 @@ namespace LorreVex.Report.API.Application
                         cache.GetElement(x.SecondEnfid, ImportCache.ModelSide.Second).Id));
             }
             
-            var groupingResult = new GroupingResult(configuratorFile, data.ElementType, data.PropertyKey, candidatePairs);
-
-            return groupingResult;
+            return new GroupingResult(configuratorFile, data.ElementType, data.PropertyKey, candidatePairs);
         }
         
         private ElementTypeSetting CreateElementTypeSetting(PreviewData.ElementTypeSetting data, ConfiguratorFile configuratorFile)
         {
-            var elementTypeSetting = new ElementTypeSetting(configuratorFile, data.ElementType, data.ExecutionType == "compare");
-            return elementTypeSetting;
+            return new ElementTypeSetting(configuratorFile, data.ElementType, data.ExecutionType == "compare");
         }
 
         private ExecutionProperty CreateExecutionProperty(PreviewData.ExecutionProperty data, ConfiguratorFile configuratorFile)
         {
-            var executionProperty = new ExecutionProperty(configuratorFile, data.Key, data.Value);
-            return executionProperty;
+            return new ExecutionProperty(configuratorFile, data.Key, data.Value);
         }
 
         private ValidationSetting CreateValidationSetting(PreviewData.ValidationSetting data, ConfiguratorFile configuratorFile, int order)
         {
-            var validationSetting = new ValidationSetting(configuratorFile, data.Key, data.Name, data.Value, order);
-            return validationSetting;
+            return new ValidationSetting(configuratorFile, data.Key, data.Name, data.Value, order);
         }
     }
 }

@@ -125,8 +125,8 @@ public class ReportController : Controller
     {
         try
         {
-            // "?? null" has no effect; a null result from the exporter is what produces the 404.
-            var configuratorFile = await _configuratorFileExporter.ExportConfiguratorFileToByte(configuratorFileId) ?? null;
+            // A null result from the exporter (an unknown id) gives the 404.
+            var configuratorFile = await _configuratorFileExporter.ExportConfiguratorFileToByte(configuratorFileId);
             if (configuratorFile is null)
             {
                 return NotFound();
@@ -149,7 +149,7 @@ public class ReportController : Controller
     {
         try
         {
-            var groupingResultFile = await _configuratorFileExporter.ExportGroupingResultFileToByte(configuratorFileId) ?? null;
+            var groupingResultFile = await _configuratorFileExporter.ExportGroupingResultFileToByte(configuratorFileId);
             if (groupingResultFile is null)
             {
                 return NotFound();
@@ -399,8 +399,7 @@ public class ReportController : Controller
 
                 // index.json is added last, after the content files, so every exported bundle
                 // carries metadata, unlike older bundles that lack it.
-                var projectFile = FileUtils.WriteFilesToZip(filePaths);
-                return projectFile;
+                return FileUtils.WriteFilesToZip(filePaths);
             });
 
             if (workFolderHandlerResult.Success)
@@ -435,7 +434,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetElementTypeSummaries([FromRoute] Guid configuratorFileId)
     {
-        var types = await _queries.GetElementTypeSummaries(configuratorFileId) ?? null;
+        var types = await _queries.GetElementTypeSummaries(configuratorFileId);
         if (types is null)
         {
             return NotFound();
@@ -449,7 +448,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetCategorySummaries([FromRoute] Guid configuratorFileId)
     {
-        var categories = await _queries.GetCategorySummaries(configuratorFileId) ?? null;
+        var categories = await _queries.GetCategorySummaries(configuratorFileId);
         if (categories is null)
         {
             return NotFound();
@@ -463,7 +462,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetComponentSummaries([FromRoute] Guid configuratorFileId)
     {
-        var components = await _queries.GetComponentSummaries(configuratorFileId) ?? null;
+        var components = await _queries.GetComponentSummaries(configuratorFileId);
         if (components is null)
         {
             return NotFound();
@@ -477,7 +476,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetGeomDiffComponentSummaries([FromRoute] Guid configuratorFileId)
     {
-        var geomDiffComponents = await _queries.GetGeomDiffComponentSummaries(configuratorFileId) ?? null;
+        var geomDiffComponents = await _queries.GetGeomDiffComponentSummaries(configuratorFileId);
         if (geomDiffComponents is null)
         {
             return NotFound();
@@ -491,7 +490,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetIntegratedResults([FromRoute] Guid configuratorFileId)
     {
-        var integratedResults = await _queries.GetIntegratedResults(configuratorFileId) ?? null;
+        var integratedResults = await _queries.GetIntegratedResults(configuratorFileId);
         if (integratedResults is null)
         {
             return NotFound();
@@ -511,7 +510,7 @@ public class ReportController : Controller
         {
             return BadRequest($"Parameters firstComponentId and secondComponentId are required.");
         }
-        var result = await _queries.GetComponentMappingResults(configuratorFileId, firstComponentId, secondComponentId) ?? null;
+        var result = await _queries.GetComponentMappingResults(configuratorFileId, firstComponentId, secondComponentId);
         if (result is null)
         {
             return NotFound();
@@ -525,7 +524,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetComponentMappingProperties([FromRoute] Guid componentId)
     {
-        var result = await _queries.GetComponentMappingProperties(componentId) ?? null;
+        var result = await _queries.GetComponentMappingProperties(componentId);
         if (result is null)
         {
             return NotFound();
@@ -542,7 +541,7 @@ public class ReportController : Controller
     {
         try
         {
-            var elements = (await _queries.GetElementSummaries(configuratorFileId, firstComponentId, secondComponentId, elementType)) ?? null;
+            var elements = await _queries.GetElementSummaries(configuratorFileId, firstComponentId, secondComponentId, elementType);
             if (elements is null)
             {
                 return NotFound();
@@ -565,7 +564,7 @@ public class ReportController : Controller
     {
         try
         {
-            var geomDiffResults = (await _queries.GetGeomDiffResults(configuratorFileId, firstComponentId, secondComponentId, geomDiffType)) ?? null;
+            var geomDiffResults = await _queries.GetGeomDiffResults(configuratorFileId, firstComponentId, secondComponentId, geomDiffType);
             if (geomDiffResults is null)
             {
                 return NotFound();
@@ -588,7 +587,7 @@ public class ReportController : Controller
     {
         try
         {
-            var results = (await _queries.GetBrepAttrResults(configuratorFileId)) ?? null;
+            var results = await _queries.GetBrepAttrResults(configuratorFileId);
             if (results is null)
             {
                 return NotFound();
@@ -609,7 +608,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetInstanceSummaries([FromRoute] Guid configuratorFileId)
     {
-        var instances = await _queries.GetInstanceSummaries(configuratorFileId) ?? null;
+        var instances = await _queries.GetInstanceSummaries(configuratorFileId);
         if (instances is null)
         {
             return NotFound();
@@ -627,7 +626,7 @@ public class ReportController : Controller
         {
             return BadRequest($"Parameters firstElementId and secondElementId are required.");
         }
-        var result = await _queries.GetElementMappingResults(configuratorFileId, firstElementId, secondElementId) ?? null;
+        var result = await _queries.GetElementMappingResults(configuratorFileId, firstElementId, secondElementId);
         if (result is null)
         {
             return NotFound();
@@ -660,8 +659,7 @@ public class ReportController : Controller
             {
                 await _settingServiceQueries.DownloadCustomizeUtility(settingServiceUrl, configurationId.Value, workFolder);
             }
-            var result = await _mappingScoreHandler.GetElementMappingScores(configuratorFileId, firstElementId, secondElementId, validationSettingDraftRevision, workFolder, asfalisModuleFolder, settingServiceUrl);
-            return result;
+            return await _mappingScoreHandler.GetElementMappingScores(configuratorFileId, firstElementId, secondElementId, validationSettingDraftRevision, workFolder, asfalisModuleFolder, settingServiceUrl);
         });
 
         // A failed run gives a bare 400, even though the declared 404 never comes from this path.
@@ -694,8 +692,7 @@ public class ReportController : Controller
             {
                 await _settingServiceQueries.DownloadCustomizeUtility(settingServiceUrl, configurationId.Value, workFolder);
             }
-            var result = await _mappingScoreHandler.GetComponentMappingScores(configuratorFileId, firstComponentId, secondComponentId, validationSettingDraftRevision, workFolder, asfalisModuleFolder, settingServiceUrl);
-            return result;
+            return await _mappingScoreHandler.GetComponentMappingScores(configuratorFileId, firstComponentId, secondComponentId, validationSettingDraftRevision, workFolder, asfalisModuleFolder, settingServiceUrl);
         });
 
         if (workFolderHandlerResult.Success)
@@ -716,7 +713,7 @@ public class ReportController : Controller
     {
         try
         {
-            var result = await _queries.GetCompareResults(configuratorFileId, firstElementId, secondElementId) ?? null;
+            var result = await _queries.GetCompareResults(configuratorFileId, firstElementId, secondElementId);
             if (result is null)
             {
                 return NotFound();
@@ -738,7 +735,7 @@ public class ReportController : Controller
     {
         try
         {
-            var results = (await _queries.GetInstanceCompareResults(configuratorFileId)) ?? null;
+            var results = await _queries.GetInstanceCompareResults(configuratorFileId);
             if (results is null)
             {
                 return NotFound();
@@ -758,7 +755,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetElements([FromRoute] Guid componentId)
     {
-        var elements = await _queries.GetElements(componentId) ?? null;
+        var elements = await _queries.GetElements(componentId);
         if (elements is null)
         {
             return NotFound();
@@ -772,7 +769,7 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetProperties([FromRoute] Guid elementId)
     {
-        var properties = await _queries.GetProperties(elementId) ?? null;
+        var properties = await _queries.GetProperties(elementId);
         if (properties is null)
         {
             return NotFound();
@@ -791,7 +788,7 @@ public class ReportController : Controller
         {
             return BadRequest($"All parameters are required.");
         }
-        var groupingResultProperties = await _queries.GetGroupingResultProperties(configuratorFileId, elementType, firstId, secondId) ?? null;
+        var groupingResultProperties = await _queries.GetGroupingResultProperties(configuratorFileId, elementType, firstId, secondId);
         // A null result is returned as 200 with an empty body, unlike the other lookups, which
         // give 404.
         return Ok(groupingResultProperties);
@@ -803,8 +800,8 @@ public class ReportController : Controller
     [ProducesResponseType(404)]
     public async Task<ActionResult> GetElementTypeSettings([FromRoute] Guid configuratorFileId)
     {
-        var elementTypeSettings = await _queries.GetElementTypeSettings(configuratorFileId) ?? null;
-        // As above, no 404 is produced here; a null result is passed straight through.
+        var elementTypeSettings = await _queries.GetElementTypeSettings(configuratorFileId);
+        // As above, no 404 is produced here.
         return Ok(elementTypeSettings);
     }
 

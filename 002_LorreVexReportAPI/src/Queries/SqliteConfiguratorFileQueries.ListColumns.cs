@@ -11,15 +11,13 @@ public partial class SqliteConfiguratorFileQueries : IConfiguratorFileQueries
     /// </summary>
     private static List<string> deserializeToStringList(string value){
         if(value==null) return new List<string>();
-        List<string> list = SerializeFuncs.StringArrayFrom(value);
-        return list;
+        return SerializeFuncs.StringArrayFrom(value);
     }
     /// <summary>
     /// Null stored text becomes an empty list instead of reaching DoubleArrayFrom.
     /// </summary>
     private static List<double> deserializeToDoubleList(string value){
         if (value==null) return new List<double>();
-        List<double> list = SerializeFuncs.DoubleArrayFrom(value);
-        return list;
+        return SerializeFuncs.DoubleArrayFrom(value);
     }
 }

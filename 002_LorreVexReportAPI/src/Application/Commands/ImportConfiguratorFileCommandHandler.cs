@@ -87,10 +87,9 @@ namespace LorreVex.Report.API.Application.Commands
             // The grouping file is optional. Without it, null grouping data is passed to Import.
             if (request.GroupingResultFileData != null)
             {
-                var tmp_data = await Utf8Json.JsonSerializer.DeserializeAsync<GroupingResultData.GroupingResultData>(
+                groupingResultData = await Utf8Json.JsonSerializer.DeserializeAsync<GroupingResultData.GroupingResultData>(
                         request.GroupingResultFileData,
                         StandardResolver.CamelCase);
-                groupingResultData = tmp_data;
             }
 
 

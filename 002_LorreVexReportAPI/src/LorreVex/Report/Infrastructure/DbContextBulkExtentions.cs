@@ -59,8 +59,7 @@ public static class DbContextBulkExtentions
         foreach (var prop in cols)
         {
             // Each parameter is created by name and gets its value before each execution.
-            var param = new SqliteParameter { ParameterName = "@" + prop.Name };
-            cmd.Parameters.Add(param);
+            cmd.Parameters.Add(new SqliteParameter { ParameterName = "@" + prop.Name });
         }
 
 
@@ -177,7 +176,6 @@ public static class DbContextBulkExtentions
     {
         // This wraps a single entity so the same code path handles owned records and their
         // commands.
-        var list = new List<T> { entity };
-        context.BulkInsert(list, dbCommand, definingNavigationName, definingEntityType);
+        context.BulkInsert(new List<T> { entity }, dbCommand, definingNavigationName, definingEntityType);
     }
 }
