@@ -977,8 +977,8 @@ namespace LorreVex.Report.API.Application
 
         /// <summary>
         /// Converts each instance's child alias indexes into the ids of the instances created for
-        /// this model side. An unknown alias index makes GetInstance return something without an
-        /// Id, and the import fails.
+        /// this model side. An unknown alias index makes GetInstance return null, so reading its Id
+        /// throws and the import fails.
         /// </summary>
         private void SetChildInstances(List<PreviewData.Instance> allData, ImportCache cache, ImportCache.ModelSide modelSide)
         {

@@ -79,8 +79,8 @@ public class BatchController : IDisposable
                 _queries.GetComponentSummaries(configuratorFileId, _dbConnection),
                 BatchFuncs.GetCacheJsPath(outputDir, "componentSummaries"),
                 "CV_COMPONENT_SUMMARIES_CACHE=");
-            // Guid.Empty and null appear to ask for results without narrowing by those filters;
-            // the compare and geom-diff calls below pass the same values.
+            // Guid.Empty for both ids and a null type ask for every row of the file, with no
+            // component-pair or type filter; the compare and geom-diff calls below pass the same values.
             await BatchFuncs.RunGetDataAndOutputJsonTask<IEnumerable<ElementSummary>>(
                 _queries.GetElementSummaries(configuratorFileId, Guid.Empty, Guid.Empty, null, _dbConnection),
                 BatchFuncs.GetCacheJsPath(outputDir, "elementSummaries"),
@@ -223,8 +223,6 @@ public class BatchController : IDisposable
         // 出力先ディレクトリのチェック
         if (string.IsNullOrWhiteSpace(outputDir))
         {
-            // Unlike the input path, the output directory may be absent; it is created below
-            // rather than rejected.
             BatchFuncs.WriteLog("[ERROR] output directory is not specified with '-o' option", false);
             return false;
         }

@@ -653,8 +653,8 @@ public class ReportController : Controller
 
         var workFolderHandlerResult = await _workFolderHandler.RunOnTempFolder<IEnumerable<MappingScore>>(async workFolder =>
         {
-            // Without a configurationId, no customize utility is downloaded, and the score run
-            // uses whatever the handler finds in workFolder.
+            // Without a configurationId, no customize_utility.rb is downloaded, so the tool, whose
+            // customize folder is the work folder, runs without one.
             if (configurationId.HasValue)
             {
                 await _settingServiceQueries.DownloadCustomizeUtility(settingServiceUrl, configurationId.Value, workFolder);
@@ -789,8 +789,7 @@ public class ReportController : Controller
             return BadRequest($"All parameters are required.");
         }
         var groupingResultProperties = await _queries.GetGroupingResultProperties(configuratorFileId, elementType, firstId, secondId);
-        // A null result is returned as 200 with an empty body, unlike the other lookups, which
-        // give 404.
+        // No 404 here: the query gives a list, empty when nothing matches.
         return Ok(groupingResultProperties);
     }
 

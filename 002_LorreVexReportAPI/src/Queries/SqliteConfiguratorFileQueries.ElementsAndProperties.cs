@@ -16,12 +16,12 @@ public partial class SqliteConfiguratorFileQueries : IConfiguratorFileQueries
     /// Gets all elements from database with specific ComponentId
     /// </summary>
     /// <param name="componentId">component id</param>
-    /// <param name="currentDbConnection">if called within a transation (e.g. when called by CreateZipAsync) then this must be not null</param>
+    /// <param name="currentDbConnection">the caller's connection when called within a transaction; null to open one of its own</param>
     public async Task<IEnumerable<Element>> GetElements(Guid componentId, DbConnection? currentDbConnection = null)
     {
-        // DbConnectionWrapper is shown only by name, so whether it opens or closes a connection is
-        // not stated here; a caller inside a transaction passes its own connection so these reads
-        // share it.
+        // DbConnectionWrapper hands out the caller's connection when one is given, and otherwise
+        // opens its own and closes it on dispose; a caller inside a transaction passes its own
+        // connection so these reads share it.
         using (var connectionMgr = new DbConnectionWrapper(currentDbConnection))
         {
             DbConnection dbConnection = connectionMgr.Connection;
@@ -61,7 +61,7 @@ public partial class SqliteConfiguratorFileQueries : IConfiguratorFileQueries
     /// Gets all the properties of  a given element from the database with a specific ElementId
     /// </summary>
     /// <param name="elementId">element id</param>
-    /// <param name="currentDbConnection">if called within a transation (e.g. when called by CreateZipAsync) then this must be not null</param>
+    /// <param name="currentDbConnection">the caller's connection when called within a transaction; null to open one of its own</param>
     public async Task<IEnumerable<Property>> GetProperties(Guid elementId, DbConnection? currentDbConnection = null)
     {
         using (var connectionMgr = new DbConnectionWrapper(currentDbConnection))

@@ -10,8 +10,9 @@ using ResultValue = LorreVex.Report.Domain.Type.Result;
 namespace LorreVex.Report.API.Queries;
 
 /// <summary>
-/// The queries the report pages and the batch read besides the summaries of the other parts. Ids
-/// are sent as upper-case text, the form EF Core stores them in; Dapper rows are read as dynamic.
+/// The result, information and mapping queries the report pages and the batch read, and the
+/// helpers the other query files share. Ids are sent as upper-case text, the form EF Core stores
+/// them in; Dapper rows are read as dynamic.
 /// </summary>
 public partial class SqliteConfiguratorFileQueries : IConfiguratorFileQueries
 {

@@ -112,8 +112,8 @@ namespace LorreVex.Report.API.Application.Commands
                 customizeUtilityRevision: configIds.CustomizeUtility.Revision,
                 configuratorFile: configuratorFile);
 
-            // The save must come first so that configuratorFile.Id is assigned and the rows exist
-            // before the query model reads them through the same connection.
+            // The save must come first so that the rows exist before the query model reads them
+            // through the same connection.
             await _previewMasterRepository.UnitOfWork.SaveEntitiesAsync(cancellationToken);
 
             // This runs after the commit, so a failure here leaves the preview saved without a

@@ -104,8 +104,7 @@ namespace LorreVex.Report.API.Application.Commands
                 new PreviewMaster(request.Name, request.Comment,
                 previewData.FirstModel.Model.CadId, previewData.SecondModel.Model.CadId, configuratorFile));
 
-            // InitialDataId is only usable after the save, which is why CreateQueryModel runs
-            // afterwards.
+            // The save must come first so that the rows exist before CreateQueryModel reads them.
             await _previewMasterRepository.UnitOfWork.SaveEntitiesAsync(cancellationToken);
 
             await _configuratorFileQueries.CreateQueryModel(master.InitialDataId, _context.Database.GetDbConnection());

@@ -23,8 +23,8 @@ namespace LorreVex.Report.API.Application.PreviewData
                 return false;
             }
 
-            // Pair, element type setting and grouping lists are read without a null check, so a
-            // null list on either side throws here instead of being treated as empty.
+            // Pair and element type setting lists are read without a null check, so a null list on
+            // either side throws here instead of being treated as empty.
             var componentPairComparer = new ComponentPairEqualityComparer(ignoreResultId);
             var isSameComponentPairs = ignoreOrder
                 ? self.ComponentPairs.SortEx().SequenceEqual(other.ComponentPairs.SortEx(), componentPairComparer)
@@ -63,8 +63,9 @@ namespace LorreVex.Report.API.Application.PreviewData
             }
 
             // Grouping results are equal when both are null, or when both are present and match.
-            // If only one side is null, they differ. Unlike the result and setting lists below, an
-            // empty list and a null list do not count as equal here.
+            // If only one side is null, they differ. Unlike the geometric-difference, B-rep,
+            // execution-property and validation-setting lists, an empty list and a null list do not
+            // count as equal here.
             if (self.GroupingResults != null && other.GroupingResults != null)
             {
                 var groupingResultComparer = new GroupingResultEqualityComparer(ignoreOrder);

@@ -607,8 +607,7 @@ public static class ModelDataExtensions
         // Model info holds no lists, so it is always compared field by field whatever ignoreOrder
         // is.
         if (!self.Model.DeepEquals(other.Model)) return false;
-        // Components go through a comparer created without ignoreOrder, so their inner lists must
-        // match in order even when the lists here are sorted first.
+        // Components hold no lists, so their comparer takes no ignoreOrder.
         if (ignoreOrder ? !self.Components.SortEx().SequenceEqual(other.Components.SortEx(), new ComponentEqualityComparer()) : !self.Components.SequenceEqual(other.Components, new ComponentEqualityComparer())) return false;
         // Elements pass ignoreOrder both to the outer sort and to the comparer, so property order
         // inside each element is ignored as well.

@@ -130,7 +130,7 @@ namespace LorreVex.Report.API.Infrastructure.AutofacModules
                 .As<IValidationSettingRepository>()
                 .InstancePerLifetimeScope();
 
-            // Scoped like the repositories it may depend on; a longer lifetime would keep a
+            // Scoped like the repositories it depends on; a longer lifetime would keep a
             // disposed DbContext alive past its scope.
             builder.RegisterType<PreviewDataHandler>()
                 .As<IPreviewDataHandler>()
