@@ -28,7 +28,7 @@ public sealed class TwoServicesFixture : IAsyncLifetime
         string Program(string project, string name) => Path.Combine(RepositoryRoot, project, "src", "bin", configuration, "net10.0", name);
 
         Setting = await Start("setting", Program("LorreVexSetting", "LorreVex.Setting.API.dll"), "api/v1/logics/Score");
-        Report = await Start("report", Program("002_LorreVexReportAPI", "LorreVex.Report.API.dll"), "swagger/v1/swagger.json",
+        Report = await Start("report", Program("LorreVexReportAPI", "LorreVex.Report.API.dll"), "swagger/v1/swagger.json",
             "-e", Setting.BaseAddress.ToString().TrimEnd('/'), "-a", Path.Combine(RepositoryRoot, "stubs", "cadvalidator"),
             "--cvWorkFolder", Path.Combine(_folder, "work"));
     }
