@@ -4,6 +4,7 @@ using System.Data.Common;
 using Dapper;
 using LorreVex.Setting.API.DTO;
 using LorreVex.Setting.Domain.DraftAggregate;
+using LorreVex.Setting.Infrastructure.Repositories;
 using LorreVex.Share.API.Queries;
 using LorreVex.Share.Domain;
 using Draft = LorreVex.Setting.API.DTO.Draft;
@@ -62,7 +63,7 @@ public class SqliteValidationSettingQueries : IValidationSettingQueries
             WHERE
               version.[ValidationSettingMasterId] = @masterId
               AND version.[Version] = @version",
-            new { masterId = masterId.ToString().ToUpper(), version })).FirstOrDefault();
+            new { masterId = SqliteRepositoryHelper.ToDbId(masterId), version })).FirstOrDefault();
 
         if (row == null)
         {
